@@ -466,6 +466,34 @@ namespace ImageEngine {
             return errorList;
         }
         
+        /// <summary>
+        /// Measures the tile's mean colour offset between source and thumb as FindBestMatch
+        /// accumulates it, scales it by AdjustHue percent, draws the thumb tinted by it and returns
+        /// it for the map.
+        /// </summary>
+        private unsafe ColorRGBI DrawImage(System.Drawing.Bitmap bitmap, ThumbLookup thumb, int X, int Y, System.Drawing.Size ThumbSize, System.Drawing.Graphics gx, ImageEngine.BuildParams buildParams) {
+            ColorRGBI matchError = new ColorRGBI();
+            ColorBGRA* pix2 = (ColorBGRA*)thumb.pix.Scan0;
+            byte* pix1 = (byte*)sourceBits.Scan0;
+            int j = Math.Min(ThumbSize.Width, _sourceBitmap.Width - X);
+            for (int l = 0; l < ThumbSize.Height; l++) {
+                if (l + Y >= _sourceBitmap.Height)
+                    continue;
+                ColorBGRA* pix1Tmp = (ColorBGRA*)&pix1[((l + Y) * sourceBits.Stride) + (X * 4)];
+                for (int k = 0; k < j; k++) {
+                    matchError.Accumulate(pix1Tmp->c, pix2->c);
+                    pix1Tmp++;
+                    pix2++;
+                }
+            }
+            matchError.Normalize();
+            matchError.R = matchError.R * buildParams.AdjustHue / 100;
+            matchError.G = matchError.G * buildParams.AdjustHue / 100;
+            matchError.B = matchError.B * buildParams.AdjustHue / 100;
+            DrawImage(bitmap, X, Y, ThumbSize, thumb, matchError, gx, buildParams.Transparency);
+            return matchError;
+        }
+
         private void DrawImage(System.Drawing.Bitmap bitmap, int X, int Y, System.Drawing.Size ThumbSize, ThumbLookup thumb, ColorRGBI matchError, System.Drawing.Graphics gx, int transparency)  {
 
             System.Drawing.Imaging.BitmapData data;

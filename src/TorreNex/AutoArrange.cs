@@ -6,7 +6,7 @@ using System.Management;
 using System.Windows.Forms;
 
 using ImageEngine;
-using ImageEngine.AutoBuilder;
+using static ImageEngine.AutoBuilder;
 
 namespace TorreNex 
 {

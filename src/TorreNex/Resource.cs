@@ -22,17 +22,18 @@ namespace TorreNex {
         internal static global::System.Globalization.CultureInfo resourceCulture = null;
 
         /// <summary>
-        /// Replaces the table contents with the texts from Languages\resource.&lt;culture&gt;.xml
-        /// next to the executable. Returns false and leaves the table untouched when that file does
-        /// not exist. For example, culture "en-us" reads Languages\resource.en-us.xml.
+        /// Replaces the table contents with the texts from Languages\Resource.&lt;culture&gt;.xml
+        /// next to the executable, the culture in lower case. Returns false and leaves the table
+        /// untouched when that file does not exist. For example, "en-US" reads
+        /// Languages\Resource.en-us.xml.
         /// </summary>
         internal static bool Load(string culture) {
             // CreateSpecificCulture throws for a name it does not recognise. That happens before
             // the file check, so an unknown locale raises an exception instead of returning false.
             resourceCulture = global::System.Globalization.CultureInfo.CreateSpecificCulture(culture);
-            // The culture string goes into the file name exactly as given, so the menu item names
-            // and the stored "Locale" value must match the XML file names.
-            string filename = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + "\\Languages\\resource." + culture + ".xml";
+            // The culture goes into the file name in lower case, so the menu item names
+            // (CultureInfo.Name, "en-US") and the default "en-us" both find the listed file.
+            string filename = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + "\\Languages\\Resource." + culture.ToLowerInvariant() + ".xml";
             if (System.IO.File.Exists(filename) && (resourceCulture != null)) {
                 // The table is cleared before refilling so that keys from the previous language do
                 // not survive a reload. A key that the new file omits falls back to the key text
@@ -72,7 +73,7 @@ namespace TorreNex {
                     System.Diagnostics.Process.Start(Utils.GetDefaultBrowserPath(), "http://photo-tiles.example/?c=TabDownload");
                 } else {
                     // The item's Name is used as the culture string. For example, a Name of
-                    // "de-de" is stored and later loads Languages\resource.de-de.xml.
+                    // "de-DE" is stored and later loads Languages\Resource.de-de.xml.
                     string locale = ((System.Windows.Forms.ToolStripMenuItem)sender).Name;
                     // The choice is saved before the prompt, so it persists even if the user
                     // answers No. The table already loaded is not reloaded here, so the new texts

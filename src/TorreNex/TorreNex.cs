@@ -805,6 +805,8 @@ namespace TorreNex
 
 			TrialDialog.Verify();
 			InitializeComponent();
+			// Help > Unlock is offered while the copy is not verified.
+			unlockMenuItem.Visible = !TrialDialog.info.verified;
 
 			// Inits
 			this.thumbs = new Thumbs(this.SideBar);

@@ -214,8 +214,9 @@ namespace TorreNex {
 		}
 		
 		public static void CleanCache() {
-			// Removes the cache folder and everything in it.
+			// Removes the cache folder and everything in it; the next use of CachePath makes it again.
 			System.IO.Directory.Delete(CachePath, true);
+			cachePath = null;
 		}
 		
 		public static string UrlToFilename(string name) {

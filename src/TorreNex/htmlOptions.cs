@@ -9,7 +9,6 @@ namespace TorreNex
     using System.Reflection;
     using System.Web;
     using System.Windows.Forms;
-    using Utilities;
 
     /// <summary>
     /// Collects the export type and sizes. Save reads the radio buttons and text boxes directly, so

@@ -1,0 +1,1 @@
+// Placeholder for the Flash embedding script that the HTML export copies; the script is not part of this copy.
