@@ -12,11 +12,11 @@ using System.Windows.Forms;
 namespace TorreNex.Tests
 {
 	/// <summary>
-	/// The program as a user starts it, once per test run: a private home folder for its settings
-	/// and cache, the stand-in server on a free port with a few photos, the main window on its own
+	/// The program as a user starts it, once per test run (the test command gives it a fresh home
+	/// for its settings and cache): the stand-in server on a free port with a few photos, the main window on its own
 	/// UI thread, past the trial notice. Message boxes are answered as a user would.
 	/// </summary>
-	public class App
+	class App
 	{
 		static App app;
 		public static App Get() { lock (typeof(App)) return app ?? (app = new App()); }
@@ -32,8 +32,6 @@ namespace TorreNex.Tests
 		{
 			Home = Path.Combine(Path.GetTempPath(), "torrenex-test-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Home);
-			Environment.SetEnvironmentVariable("HOME", Home);
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
 			Photos = MakePhotos(Path.Combine(Home, "photos"), 12);
 			Port = FreePort();
 			Server = new StandInServer.Server(Photos, Port, "flickr-key", "pb-key", "pb-secret");
@@ -156,6 +154,13 @@ namespace TorreNex.Tests
 		public static string MakePhotos(string folder, int count)
 		{
 			Directory.CreateDirectory(folder);
+			string catalog = "<catalog><user id=\"1@N01\" name=\"alice\" email=\"alice@example.com\" profile=\"/people/alice/\" />"
+				+ "<user id=\"2@N01\" name=\"bob\" email=\"bob@example.com\" profile=\"/people/bob/\" />"
+				+ "<group id=\"9@N01\" name=\"Warm\" address=\"/groups/warm/\" />";
+			for (int i = 0; i < count; i++)
+				catalog += "<photo id=\"" + (i + 1) + "\" file=\"photo" + i + ".jpg\" title=\"Photo " + i + "\" tags=\"" + (i % 2 == 0 ? "red" : "blue")
+					+ "\" owner=\"" + (i % 2 + 1) + "@N01\" groups=\"" + (i < count / 2 ? "9@N01" : "") + "\" public=\"" + (i == count - 1 ? 0 : 1) + "\" />";
+			File.WriteAllText(Path.Combine(folder, "catalog.xml"), catalog + "</catalog>");
 			for (int i = 0; i < count; i++)
 				using (Bitmap b = new Bitmap(64 + 8 * i, 48 + 4 * i))
 				{

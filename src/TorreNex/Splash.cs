@@ -23,7 +23,8 @@ namespace TorreNex
 			label.Dock = DockStyle.Fill;
 			label.TextAlign = ContentAlignment.MiddleCenter;
 			label.Font = new Font(FontFamily.GenericSansSerif, 24, FontStyle.Bold);
-			label.Text = Resource.TorreNex;
+			// Not from Resource: the main thread loads the texts meanwhile.
+			label.Text = Application.ProductName;
 			Controls.Add(label);
 		}
 

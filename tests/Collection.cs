@@ -1,0 +1,9 @@
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TorreNex.Tests
+{
+	[CollectionDefinition("App")]
+	public class AppCollection { }
+}
