@@ -119,6 +119,21 @@ namespace TorreNex.Tests
 			if (wait) Form.Invoke(a); else Form.BeginInvoke(a);
 		}
 
+		/// <summary>
+		/// The open window of type T, once a handler has shown it.
+		/// </summary>
+		public T FindForm<T>() where T : Form
+		{
+			T found = null;
+			WaitFor(delegate
+			{
+				foreach (Form f in Application.OpenForms)
+					if (f is T && f.Visible) found = (T)f;
+				return found != null;
+			});
+			return found;
+		}
+
 		public T Field<T>(string name)
 		{
 			return Ui(() => (T)typeof(TorreNex).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(Form));

@@ -14,5 +14,14 @@ namespace TorreNex.Tests
 			Assert.Equal("TorreNex", app.Ui(() => app.Form.Text));
 			Assert.True(app.Ui(() => app.Form.unlockMenuItem.Available));
 		}
+
+		[Fact]
+		public void FindDuplicatesSaysNoneInAnEmptyLibrary()
+		{
+			App app = App.Get();
+			app.Reset();
+			app.Click("menuItemFindDuplicates_Click", false);
+			Assert.True(app.WaitFor(() => app.LastMessage == Resource.NoDuplicates, 10));
+		}
 	}
 }
