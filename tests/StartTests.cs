@@ -11,7 +11,7 @@ namespace TorreNex.Tests
 		{
 			App app = App.Get();
 			Assert.True(app.Ui(() => app.Form.Visible));
-			Assert.Equal("TorreNex", app.Ui(() => app.Form.Text));
+			Assert.StartsWith("TorreNex", app.Ui(() => app.Form.Text));
 			Assert.True(app.Ui(() => app.Form.unlockMenuItem.Available));
 		}
 

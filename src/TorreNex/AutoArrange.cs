@@ -204,8 +204,7 @@ namespace TorreNex
       scaledHeightFloat = (int)scaledHeightFloat;
 
       matrix.size        = new SizeF(scaledWidthFloat, scaledHeightFloat);
-      // The height box gets the truncated total plus one. Its handler may be attached here, which
-      // recomputes the width.
+      // The height box gets the truncated total plus one; its handler leaves it alone in row mode.
       textBoxHeight.Text = (1 + (int)scaledHeightFloat).ToString();
     }
 
@@ -372,6 +371,11 @@ namespace TorreNex
     {
       int width;
 
+      // In column mode ResizeColumnMatrix writes this box; rescaling from that write again would
+      // repeat without end for a layout taller than wide.
+      if (!radioButtonRowMatrix.Checked)
+        return;
+
       if (int.TryParse(textBoxWidth.Text, out width) && width > 0)
       {
         this.Invalidate();
@@ -396,6 +400,10 @@ namespace TorreNex
     private void textBoxHeight_TextChanged(object sender, EventArgs e)
     {
       int height;
+
+      // As for the width: only the column-mode driver.
+      if (!radioButtonColumnMatrix.Checked)
+        return;
 
       if (int.TryParse(textBoxHeight.Text, out height) && height > 0)
       {

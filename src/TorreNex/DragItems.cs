@@ -146,11 +146,11 @@ namespace TorreNex
 
 		private static bool IsImageFile(string file)
 		{
-			// Lowercasing makes the extension check case-insensitive.
-			file = file.ToLower();
 			if (File.Exists (file))
 			{
-				switch (Path.GetExtension(file))
+				// Lowercasing the extension makes the check case-insensitive; the path itself keeps
+				// its case, which this host's file names need.
+				switch (Path.GetExtension(file).ToLower())
 				{
 					case ".gif":
 					case ".jpg":

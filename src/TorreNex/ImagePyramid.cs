@@ -33,10 +33,17 @@ namespace TorreNex
             progressDialog.progressBar.Value = 0;
             progressDialog.Show();
 
-            ProcessPyramid(image, writer);
-
-            progressDialog.Close();
-            progressDialog = TorreNex.instance.progressDialog = null;
+            // A failed save closes the dialog too: while TorreNex.progressDialog is set, the
+            // build menus stay disabled.
+            try
+            {
+                ProcessPyramid(image, writer);
+            }
+            finally
+            {
+                progressDialog.Close();
+                progressDialog = TorreNex.instance.progressDialog = null;
+            }
         }
 
         /// <summary>

@@ -43,7 +43,15 @@ namespace TorreNex
 
 		private void buttonExamine_Click(object sender, EventArgs e)
 		{
-			System.Diagnostics.Process.Start(Utils.CachePath);
+			// Where no program is registered to open folders, the default browser shows it.
+			try
+			{
+				System.Diagnostics.Process.Start(Utils.CachePath);
+			}
+			catch (System.ComponentModel.Win32Exception)
+			{
+				System.Diagnostics.Process.Start(Utils.GetDefaultBrowserPath(), Utils.CachePath);
+			}
 		}
 
 		private void buttonClear_Click(object sender, EventArgs e)

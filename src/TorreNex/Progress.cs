@@ -18,6 +18,14 @@ namespace TorreNex
 		Button buttonStop, buttonShowMe;
 		Thread thread;
 		DateTime start = DateTime.Now;
+		// The latest update from a worker thread, shown by the timer on the dialog's thread: a
+		// worker that posted every update would flood the dialog, which then neither repaints nor
+		// takes the Stop now click until the worker ends.
+		readonly object pendingLock = new object();
+		bool pending;
+		int pendingValue;
+		string pendingPhase, pendingText;
+		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 
 		internal Progress(Thread thread, string title)
 		{
@@ -37,6 +45,27 @@ namespace TorreNex
 			buttonStop = AddButton(Resource.StopNow, 320);
 			buttonStop.Visible = thread != null;
 			buttonStop.Click += new EventHandler(buttonStop_Click);
+			timer.Interval = 100;
+			timer.Tick += new EventHandler(timer_Tick);
+			timer.Start();
+			Disposed += delegate { timer.Dispose(); };
+		}
+
+		void timer_Tick(object sender, EventArgs e)
+		{
+			int value;
+			string phase, text;
+			lock (pendingLock)
+			{
+				if (!pending)
+					return;
+				pending = false;
+				value = pendingValue;
+				phase = pendingPhase;
+				text = pendingText;
+				pendingPhase = pendingText = null;
+			}
+			ShowProgress(value, phase, text);
 		}
 
 		Label AddLabel(int y)
@@ -70,17 +99,22 @@ namespace TorreNex
 		}
 
 		/// <summary>
-		/// Safe from any thread: from a worker the update is posted to the dialog's thread.
+		/// Safe from any thread: from a worker the update is kept for the timer, which shows the
+		/// latest one on the dialog's thread.
 		/// </summary>
 		internal Progress ShowProgress(int value, string phase, string text)
 		{
 			if (InvokeRequired)
 			{
-				try
+				lock (pendingLock)
 				{
-					BeginInvoke(new ProgressMonitor(ShowProgress), value, phase, text);
+					pending = true;
+					pendingValue = value;
+					if (!string.IsNullOrEmpty(phase))
+						pendingPhase = phase;
+					if (!string.IsNullOrEmpty(text))
+						pendingText = text;
 				}
-				catch (Exception) { }
 				return this;
 			}
 			if (IsDisposed)

@@ -913,7 +913,7 @@ namespace TorreNex
 			// filters are built with resources stored in a project.
 			// we load the project file and then render.
 			string path = ((ToolStripMenuItem)sender).Name;
-			path = path + "\\" + Path.GetFileName(path) + ".mm.xml";
+			path = Path.Combine(path, Path.GetFileName(path) + ".mm.xml");
 			if (File.Exists(path))
 			{
 				// The current work is written to the cache before the library is cleared; the
@@ -921,6 +921,9 @@ namespace TorreNex
 				SaveProject(null);
 				this.thumbs.Clear();
 				this.thumbs.RebuildSideBar();
+				// A filter names its images relative to the program folder, as the builders'
+				// threads read them; the library and the master load from there too.
+				Directory.SetCurrentDirectory(Path.GetDirectoryName(Application.ExecutablePath));
 				LoadProject(path);
 				this.collageToolStripMenuItem_Click(null, null);
 			}
@@ -1080,6 +1083,9 @@ namespace TorreNex
 			MenuItem menuItem = (MenuItem)sender;
 			ContextMenu ctxm = menuItem.Parent as ContextMenu;
 			ListBox source = ctxm.SourceControl as ListBox;
+			// Mono paints the owner-drawn item even while it is hidden (off any image).
+			if (this.contextIndex < 0 || this.contextIndex >= source.Items.Count)
+				return;
 			Thumb thumb = source.Items[this.contextIndex] as Thumb;
 
 			try
@@ -1120,6 +1126,9 @@ namespace TorreNex
 			MenuItem menuItem = (MenuItem)sender;
 			ContextMenu ctxm = menuItem.Parent as ContextMenu;
 			ListBox source = ctxm.SourceControl as ListBox;
+			// As in DrawItem: no image under the cursor.
+			if (this.contextIndex < 0 || this.contextIndex >= source.Items.Count)
+				return;
 			Thumb thumb = source.Items[this.contextIndex] as Thumb;
 
 			Bitmap thumbnail = null;
@@ -1169,6 +1178,10 @@ namespace TorreNex
 
 		private void WriteWindowLocation()
 		{
+			// Mono's auto-scaling resizes the form inside InitializeComponent, before
+			// ReadWindowLocation; only the bounds of a created window are kept.
+			if (!this.IsHandleCreated)
+				return;
 			try
 			{
 				RegistryUtils.Write("WSize", this.DesktopBounds.X.ToString() + "," +
@@ -1225,8 +1238,13 @@ namespace TorreNex
 
 			if (filedlg.ShowDialog() == DialogResult.OK)
 			{
-				RegistryUtils.Write("ProjDirectory", Path.GetDirectoryName(filedlg.FileName));
-				SaveProject(filedlg.FileName);
+				// Mono's dialog adds only the filter's last extension (".xml"), so a name under the
+				// project filter is completed here.
+				string fileName = filedlg.FileName;
+				if (filedlg.FilterIndex <= 1 && !fileName.EndsWith(".mm.xml", StringComparison.OrdinalIgnoreCase))
+					fileName = Path.ChangeExtension(fileName, "mm.xml");
+				RegistryUtils.Write("ProjDirectory", Path.GetDirectoryName(fileName));
+				SaveProject(fileName);
 			}
 		}
 
@@ -1521,8 +1539,11 @@ namespace TorreNex
 			StringCollection files = new StringCollection();
 			try
 			{
-				foreach (string pattern in searchPatterns)
-					files.AddRange(Directory.GetFiles(source, pattern));
+				// Patterns match case-sensitively on this host, so each file's extension is compared
+				// in lower case, as Windows matches "*.jpg" to "IMG.JPG".
+				foreach (string file in Directory.GetFiles(source))
+					if (Array.IndexOf(searchPatterns, "*" + Path.GetExtension(file).ToLowerInvariant()) >= 0)
+						files.Add(file);
 
 				foreach (string file in files)
 					thumbs.Add(new Thumb(file, null, Path.GetFileName(file)));
@@ -2044,7 +2065,6 @@ namespace TorreNex
 		void printDoc_PrintPage(object sender, PrintPageEventArgs e)
 		{
 			Rectangle rect;
-			Point[] points;
 
 			switch (this.printOptions.Selected)
 			{
@@ -2062,26 +2082,25 @@ namespace TorreNex
 					// Width and height are swapped to fit the turned image: an 800x600 target is
 					// fitted as 600x800.
 					rect = Utils.ScaleToFit(new Size(this.targetBitmap.Height, this.targetBitmap.Width), e.PageBounds);
-					// Destination points for the image's top-left, top-right and bottom-left
-					// corners; its top edge runs down the right side of rect.
-					points = new Point[]{
-								new Point(rect.X + rect.Width, rect.Y),
-								new Point(rect.X + rect.Width, rect.Y + rect.Height),
-								new Point(rect.X, rect.Y)
-						};
-					e.Graphics.DrawImage(this.targetBitmap, points);
+					DrawTurned(e.Graphics, rect);
 					break;
 
 				case 4: // source image full page rotated.
 					rect = Utils.ScaleToFitOver(new Size(this.targetBitmap.Height, this.targetBitmap.Width), e.PageBounds);
-					points = new Point[]{
-								new Point(rect.X + rect.Width, rect.Y),
-								new Point(rect.X + rect.Width, rect.Y + rect.Height),
-								new Point(rect.X, rect.Y)
-						};
-					e.Graphics.DrawImage(this.targetBitmap, points);
+					DrawTurned(e.Graphics, rect);
 					break;
 			}
+		}
+
+		// The target turned a quarter clockwise into rect: its top edge runs down the right side
+		// of rect. A transform turns it, since libgdiplus sizes DrawImage with destination points
+		// wrongly when the page unit is not pixels, as on a printer page.
+		void DrawTurned(Graphics graphics, Rectangle rect)
+		{
+			graphics.TranslateTransform(rect.Right, rect.Y);
+			graphics.RotateTransform(90);
+			graphics.DrawImage(this.targetBitmap, new Rectangle(0, 0, rect.Height, rect.Width));
+			graphics.ResetTransform();
 		}
 
 		private void listBox1_Resize(object sender, EventArgs e)
@@ -2146,6 +2165,7 @@ namespace TorreNex
 			// A web image with no local file yet leaves the master unchanged, because
 			// LoadMasterImage ignores missing files.
 			this.LoadMasterImage(thumb.name);
+			SaveProject(null);
 		}
 
 		// for the target image - decide whether to show the menu and which items are enabled

@@ -205,7 +205,7 @@ namespace TorreNex {
 		public static string CachePath {
 			get {
 				if (cachePath==null) {
-					cachePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\TorreNex\\";
+					cachePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TorreNex") + Path.DirectorySeparatorChar;
 					if (!System.IO.Directory.Exists(cachePath))
 						System.IO.Directory.CreateDirectory(cachePath );	
 				}				
@@ -221,7 +221,7 @@ namespace TorreNex {
 		
 		public static string UrlToFilename(string name) {
 			if (name.StartsWith("http://")) {
-				name = name.Substring(7).Replace("/", "\\");
+				name = name.Substring(7).Replace('/', Path.DirectorySeparatorChar);
 
 				name = name.Replace("?", "_").Replace(":", "_").Replace("=", "_").Replace("&", "_");
 				return CachePath + name;

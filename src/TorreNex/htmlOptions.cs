@@ -339,7 +339,7 @@ namespace TorreNex
                     // rounded to whole pixels, so every entry needs at least four points. Encode
                     // returns null for a null title, which Concat writes as nothing.
                     object[] args = new object[] { 
-                        "<area onclick=\"return show(this)\" href=\"", url2, "\" shape=\"poly\" alt=\"", Encode(info.title), "\" title=\"", Encode(info.title), "\"", string.IsNullOrEmpty(info.title) ? string.Empty : ("site=\"" + Encode(info.site) + "\""), " coords=\"", Convert.ToInt32(info.points[0].X), ",", Convert.ToInt32(info.points[0].Y), 
+                        "<area onclick=\"return show(this)\" href=\"", url2, "\" shape=\"poly\" alt=\"", Encode(info.title), "\" title=\"", Encode(info.title), "\"", string.IsNullOrEmpty(info.title) ? string.Empty : (" site=\"" + Encode(info.site) + "\""), " coords=\"", Convert.ToInt32(info.points[0].X), ",", Convert.ToInt32(info.points[0].Y), 
                         ",", Convert.ToInt32(info.points[1].X), ",", Convert.ToInt32(info.points[1].Y), ",", Convert.ToInt32(info.points[2].X), ",", Convert.ToInt32(info.points[2].Y), ",", Convert.ToInt32(info.points[3].X), ",", Convert.ToInt32(info.points[3].Y), 
                         "\" />"
                      };
@@ -647,10 +647,11 @@ namespace TorreNex
                 sw.WriteLine("</head>");
                 sw.WriteLine("<body>");
                 sw.WriteLine("<script type=\"text/javascript\">");
-                // Passes the viewer size as typed, the XML path and the mosaic's pixel size. The
+                // Passes the viewer size as typed, the XML path (its name as ImagePyramid.Save
+                // writes it; a web server may tell case apart) and the mosaic's pixel size. The
                 // trailing numbers and "jpg" describe the tiles and have to agree with what
-                // ImagePyramid.Save writes.
-                sw.WriteLine(string.Concat(new object[] { "Seadragon.embed(\"", this.textImageWidth.Text, "\", \"", this.textImageHeight.Text, "\", \"", str3, "/", fileNameWithoutExtension, ".XML\", ", bitmap.Width, ",", bitmap.Height, ", 256, 1, \"jpg\");" }));
+                // ImagePyramid.Save writes: TILESIZE 254, OVERLAP 1.
+                sw.WriteLine(string.Concat(new object[] { "Seadragon.embed(\"", this.textImageWidth.Text, "\", \"", this.textImageHeight.Text, "\", \"", str3, "/", fileNameWithoutExtension, ".xml\", ", bitmap.Width, ",", bitmap.Height, ", 254, 1, \"jpg\");" }));
                 sw.WriteLine("</script>");
                 sw.WriteLine("</body>");
                 sw.WriteLine("</html>");
