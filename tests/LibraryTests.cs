@@ -46,11 +46,17 @@ namespace TorreNex.Tests
 
 		/// <summary>
 		/// Types name into the open file dialog and presses its Open or Save button, as a user does.
+		/// Mono's file view makes its thumbnails on a thread that holds a lock while it waits for the
+		/// window's thread, and the dialog takes that lock as it closes; that maker is stopped first,
+		/// from this thread.
 		/// </summary>
 		void Dialog(string name)
 		{
 			Form d = null;
-			Assert.True(app.WaitFor(() => (d = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().FullName.EndsWith("DialogForm"))) != null, 20));
+			object maker = null;
+			Assert.True(app.WaitFor(() => (d = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().FullName.EndsWith("DialogForm"))) != null
+				&& (maker = All(d).OfType<ListView>().Select(v => v.GetType().GetField("thumbCreator", Any).GetValue(v)).First()) != null, 20));
+			maker.GetType().GetMethod("Stop").Invoke(maker, null);
 			app.Ui(() =>
 			{
 				ComboBox box = All(d).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown);
@@ -301,7 +307,7 @@ namespace TorreNex.Tests
 				app.Form.BeginInvoke((Action)preview.PerformClick);
 			});
 			ViewThumbInfo details = app.FindForm<ViewThumbInfo>();
-			Assert.Equal(files[1], app.Ui(() => All(details).OfType<TextBox>().First(t => t.Name == "textAddress").Text));
+			Assert.Equal(files[1], app.Ui(() => ((TextBox)typeof(ViewThumbInfo).GetField("textAddress", Any).GetValue(details)).Text));
 			app.Ui(() => details.Close());
 		}
 

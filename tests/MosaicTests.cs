@@ -58,9 +58,9 @@ namespace TorreNex.Tests
 			});
 		}
 
-		public static string[] Plain(int count, int w = 40, int h = 40)
+		public static string[] Plain(int count)
 		{
-			return Enumerable.Range(0, count).Select(i => Image("c" + i + "_" + w + "x" + h, w + 10 * (i % 3), h, Colors[i])).ToArray();
+			return Enumerable.Range(0, count).Select(i => Image("c" + i, 40 + 10 * (i % 3), 40, Colors[i])).ToArray();
 		}
 
 		/// <summary>

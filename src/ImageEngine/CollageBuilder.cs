@@ -356,7 +356,7 @@ namespace ImageEngine
 		/// A copy of image with the tint added to each pixel and clamped. A ColorMatrix
 		/// translation would do the same under GDI+, but libgdiplus wraps results below 0.
 		/// </summary>
-		static unsafe Bitmap Tint(Bitmap image, ColorRGBI tint)
+		internal static unsafe Bitmap Tint(Bitmap image, ColorRGBI tint)
 		{
 			Bitmap tinted = new Bitmap(image);
 			BitmapData data = tinted.LockBits(new Rectangle(0, 0, tinted.Width, tinted.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);

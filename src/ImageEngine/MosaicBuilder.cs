@@ -93,7 +93,7 @@ namespace ImageEngine {
         internal class ThumbLookups : System.Collections.Generic.List<ThumbLookup>
         {
 
-            private Crop crop;
+            internal Crop crop;
 
             private ThumbLookups()
             {
@@ -500,14 +500,10 @@ namespace ImageEngine {
             
             lock (bitmap) {
                 
-                // The fifth row of the colour matrix adds matchError / 255 to red, green and blue,
-                // which tints the thumb by the stored error. An R of 51 adds 0.2, that is 51 out
-                // of 255, to red. Alpha is scaled by transparency / 255, so a value of 255 draws
-                // the thumb fully opaque.
-                float _rd = ((float)matchError.R / 255f);
-                float _gd = ((float)matchError.G / 255f);
-                float _bd = ((float)matchError.B / 255f);
-                
+                // The thumb is tinted by the stored error, added to each channel and clamped: an R
+                // of 51 adds 51 to red. (A colour-matrix translation would do the same on Windows,
+                // but libgdiplus wraps results below 0.) Alpha is scaled by transparency / 255, so a
+                // value of 255 draws the thumb fully opaque.
                 float _alpha = (float)transparency / 255f;
                 float[][] Filtrice = 
                 {
@@ -515,22 +511,23 @@ namespace ImageEngine {
                     new float[] {0, 1, 0, 0, 0},
                     new float[] {0, 0, 1, 0, 0},
                     new float[] {0, 0, 0, _alpha, 1},
-                    new float[] {_rd, _gd, _bd, 0, 1}
+                    new float[] {0, 0, 0, 0, 1}
                 };
                 
                 ColorMatrix _CM = new ColorMatrix(Filtrice);
                 ImageAttributes _attrib = new ImageAttributes();
                 _attrib.SetColorMatrix(_CM);
                 
-                // A thumb with no bitmap is reloaded from its file at rw by rh with lastCrop,
-                // drawn once and disposed again. Only one such reloaded thumb is held at a time.
+                // A thumb with no bitmap is reloaded from its file at rw by rh with the library's
+                // crop (a builder made for a Resize or Redraw has no lastCrop of its own), drawn once
+                // and disposed again. Only one such reloaded thumb is held at a time.
                 bool tmpBitmapJustCreated = (thumb.bitmap == null);
 
                 if (tmpBitmapJustCreated)
                 {
                     using(Bitmap tmpBitmap = new Bitmap(TorreNex.Utils.UrlToFilename(thumb.name)))
                     {
-                        MosaicThumbLookup tmLookup = new MosaicThumbLookup(tmpBitmap, thumb.rw, thumb.rh, thumb.name, thumb.site, thumb.title, lastCrop);
+                        MosaicThumbLookup tmLookup = new MosaicThumbLookup(tmpBitmap, thumb.rw, thumb.rh, thumb.name, thumb.site, thumb.title, thumbLookups.crop);
                         thumb.bitmap = tmLookup.bitmap;
                         thumb.pix = tmLookup.pix;
                     }
@@ -547,7 +544,8 @@ namespace ImageEngine {
                 gx.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
                 gx.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 
-                gx.DrawImage(thumb.bitmap, rectD, 0, 0, thumb.bitmap.Width, thumb.bitmap.Height, GraphicsUnit.Pixel, _attrib);
+                using (Bitmap tinted = CollageBuilder.Tint(thumb.bitmap, matchError))
+                    gx.DrawImage(tinted, rectD, 0, 0, thumb.bitmap.Width, thumb.bitmap.Height, GraphicsUnit.Pixel, _attrib);
 
                 thumb.pix = thumb.bitmap.LockBits(new System.Drawing.Rectangle(0, 0, thumb.bitmap.Width, thumb.bitmap.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
 

@@ -92,8 +92,14 @@ namespace TorreNex
 			TorreNex main = TorreNex.instance;
 			if (highlight == null || main.bParams.RenderingEngine != BuildParams.RenderingEngines.Mosaic)
 				return;
+			// The tile's own image sits out this one choice, or the best match (with ReuseImages,
+			// always the image already there) would come back.
+			ThumbLookup own = highlight.thumbLookup;
+			bool available = own.available;
+			own.available = false;
 			using (MosaicBuilder builder = new MosaicBuilder())
 				builder.Substitute(main.masterBitmap, main.targetBitmap, main.imageMapList, highlight, main.bParams);
+			own.available = available;
 			highlight = null;
 			main.SetViewArea(main.targetBitmap);
 		}
