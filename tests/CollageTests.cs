@@ -26,8 +26,7 @@ namespace TorreNex.Tests
 		{
 			object c = Field(dlg, name);
 			if (c is NumericUpDown) ((NumericUpDown)c).Value = Convert.ToDecimal(value);
-			else if (c is CheckBox) ((CheckBox)c).Checked = (bool)value;
-			else ((RadioButton)c).Checked = true;
+			else ((CheckBox)c).Checked = (bool)value;
 		}
 
 		/// <summary>
@@ -50,8 +49,8 @@ namespace TorreNex.Tests
 		}
 
 		/// <summary>
-		/// Opens a build dialog from its menu handler, sets its fields (name, value; a radio
-		/// button takes any value), presses OK and waits for the built target to be shown.
+		/// Opens a build dialog from its menu handler, sets its fields (name, value; an int in
+		/// place of a name picks that arrangement), presses OK and waits for the build to end.
 		/// </summary>
 		internal static void Build<T>(App app, string handler, params object[] fields) where T : Form
 		{
@@ -75,6 +74,18 @@ namespace TorreNex.Tests
 		{
 			Build<BuildOptionsCollage>(app, "collageToolStripMenuItem_Click", "numericMaxSize", 80, "numericMin", min, "numericMax", max,
 				"checkReuse", reuse, "numericHue", hue, "numericOpacity", opacity, "numericSteps", 2, arrange, null);
+		}
+
+		/// <summary>
+		/// A new empty folder where the save dialog opens: Mono's dialog hangs when Save is
+		/// pressed while it is still making thumbnails of the images in its folder.
+		/// </summary>
+		internal static string NewFolder(App app)
+		{
+			string dir = Path.Combine(app.Home, Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			RegistryUtils.Write("LastDirectory", dir);
+			return dir;
 		}
 
 		/// <summary>
@@ -238,7 +249,7 @@ namespace TorreNex.Tests
 			});
 			Assert.Same(top, app.Ui(() => box.highlight));
 
-			string page = Steps.SaveHtml(app, "radioImageMap", Path.Combine(app.Home, Guid.NewGuid().ToString("N") + ".html"));
+			string page = Steps.SaveHtml(app, "radioImageMap", Path.Combine(Steps.NewFolder(app), "map.html"));
 			int[][] areas = Steps.Areas(page);
 			Assert.Equal(map.Select(Steps.Rounded), areas);
 			Assert.Contains(areas, a => a[1] != a[3] && a[0] != a[6]);
@@ -313,6 +324,8 @@ namespace TorreNex.Tests
 				RegistryUtils.Write("ReuseImages", "0");
 				RegistryUtils.Write("AdjustHue", "100");
 				Directory.Delete(folder, true);
+				if (!Directory.EnumerateFileSystemEntries(Path.GetDirectoryName(folder)).Any())
+					Directory.Delete(Path.GetDirectoryName(folder));
 			}
 		}
 	}

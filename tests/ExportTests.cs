@@ -30,7 +30,7 @@ namespace TorreNex.Tests
 		{
 			App app = App.Get();
 			Bitmap target = Mosaic(app);
-			string file = Path.Combine(app.Home, Guid.NewGuid().ToString("N") + ".jpg");
+			string file = Path.Combine(Steps.NewFolder(app), "mosaic.jpg");
 			app.Click("menuImageSave_Click", false);
 			Steps.SaveFile(app, file);
 			Assert.True(app.WaitFor(() => File.Exists(file)));
@@ -66,12 +66,12 @@ namespace TorreNex.Tests
 					File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(program, file));
 			Bitmap target = Mosaic(app);
 			int tiles = app.Ui(() => app.Form.imageMapList.Count);
-			string name = "m" + Guid.NewGuid().ToString("N").Substring(0, 8);
-			string page = Steps.SaveHtml(app, kind, Path.Combine(app.Home, name + ".html"));
+			string name = "m" + Guid.NewGuid().ToString("N").Substring(0, 8), dir = Steps.NewFolder(app);
+			string page = Steps.SaveHtml(app, kind, Path.Combine(dir, name + ".html"));
 
 			if (viewer == null)
 			{
-				using (Bitmap jpeg = new Bitmap(Path.Combine(app.Home, name + ".jpg")))
+				using (Bitmap jpeg = new Bitmap(Path.Combine(dir, name + ".jpg")))
 					Assert.Equal(target.Size, jpeg.Size);
 				if (kind == "radioImageMap")
 					Assert.Equal(app.Ui(() => app.Form.imageMapList.Select(Steps.Rounded).ToList()), Steps.Areas(page));
@@ -79,7 +79,7 @@ namespace TorreNex.Tests
 					Assert.Contains("class=\"mgscani\"", page);
 				return;
 			}
-			string files = Path.Combine(app.Home, name + "_files");
+			string files = Path.Combine(dir, name + "_files");
 			XElement xml = XDocument.Load(Path.Combine(files, name + ".xml")).Root, size = xml.Elements().Single();
 			Assert.Equal(target.Width + "x" + target.Height, size.Attribute("Width").Value + "x" + size.Attribute("Height").Value);
 			string levels = Path.Combine(files, name + "_files");

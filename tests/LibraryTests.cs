@@ -229,6 +229,10 @@ namespace TorreNex.Tests
 			string[] added = answer == "Yes" ? new[] { image }.Concat(inFolder).ToArray() : new[] { image };
 			Assert.Equal(added, Names());
 			Assert.Equal(added, CachedThumbs());
+			// A drop with no image adds nothing and leaves no download under way.
+			Drop(new DataObject(DataFormats.FileDrop, new[] { text }));
+			Assert.Equal(added, Names());
+			Assert.True(app.WaitFor(() => (int)app.Form.toolStripStatusLabel1.Tag == 0 && app.Form.toolStripStatusLabel1.Image == null, 20));
 		}
 
 		[Fact]

@@ -810,8 +810,8 @@ namespace TorreNex
 
 			// Inits
 			this.thumbs = new Thumbs(this.SideBar);
-			// SideBar_DragDrop unboxes this Tag as an int and adds one per drop, so it must hold a
-			// boxed int before the first drop.
+			// SideBar_DragDrop unboxes this Tag as an int and adds one per drop it fetches, so it must
+			// hold a boxed int before the first drop.
 			toolStripStatusLabel1.Tag = 0;
 
 
@@ -2239,9 +2239,6 @@ namespace TorreNex
 		private void SideBar_DragDrop(object sender, DragEventArgs e)
 		{
 			DragItems items = DragItems.Get(sender, e);
-			this.toolStripStatusLabel1.Image = global::TorreNex.Properties.Resources.DOWNLOAD_00;
-			// Counts drops alongside the download icon.
-			this.toolStripStatusLabel1.Tag = (int)this.toolStripStatusLabel1.Tag + 1;
 			Queue<Thumb> queue = new Queue<Thumb>();
 			foreach (DragItem item in items)
 			{
@@ -2253,6 +2250,10 @@ namespace TorreNex
 			}
 			if (queue.Count > 0)
 			{
+				// Counts the drops being fetched alongside the download icon; each fetching thread
+				// takes its drop off when it ends, so a drop with nothing to fetch is not counted.
+				this.toolStripStatusLabel1.Image = global::TorreNex.Properties.Resources.DOWNLOAD_00;
+				this.toolStripStatusLabel1.Tag = (int)this.toolStripStatusLabel1.Tag + 1;
 				Thread thread = new Thread(new ParameterizedThreadStart(WebImages.getWebImage));
 				thread.Priority = ThreadPriority.Highest;
 				thread.Start(queue);
