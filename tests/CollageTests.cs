@@ -95,6 +95,13 @@ namespace TorreNex.Tests
 		{
 			Form dlg = null;
 			Assert.True(app.WaitFor(() => (dlg = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.GetType().Name == "DialogForm")) != null));
+			// Its thumbnail maker is stopped first, as in LibraryTests: pressing Save while it runs can hang.
+			foreach (ListView view in All(dlg).OfType<ListView>())
+			{
+				FieldInfo field = view.GetType().GetField("thumbCreator", BindingFlags.NonPublic | BindingFlags.Instance);
+				object maker = field == null ? null : field.GetValue(view);
+				if (maker != null) maker.GetType().GetMethod("Stop").Invoke(maker, null);
+			}
 			app.Ui(() =>
 			{
 				All(dlg).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;

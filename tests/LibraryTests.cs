@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Xunit;
@@ -77,40 +76,35 @@ namespace TorreNex.Tests
 		string Status() { return app.Ui(() => app.Form.toolStripStatusLabel1.Text); }
 
 		/// <summary>
-		/// Starts the main window again in this process, on its own thread, going on with the trial
-		/// at its notice, and returns what f reads from it; the running window stays the program's.
+		/// Starts the main window again in this process, as a new start does (the fixture goes on
+		/// with the trial at its notice), and returns what f reads from it; the running window stays
+		/// the program's.
 		/// </summary>
 		T Restart<T>(Func<TorreNex, T> f)
 		{
 			TorreNex first = TorreNex.instance;
 			TrialDialog notice = TrialDialog.instance;
 			TrialInfo info = TrialDialog.info;
-			T result = default(T);
-			Exception error = null;
-			Thread thread = new Thread(delegate ()
+			try
 			{
-				System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
-				timer.Tick += delegate { if (TrialDialog.instance != notice && TrialDialog.instance.Visible) TrialDialog.instance.buttonContinue.PerformClick(); };
-				timer.Start();
-				TorreNex second = null;
-				try { result = f(second = new TorreNex()); }
-				catch (Exception e) { error = e; }
-				timer.Dispose();
-				if (second != null)
+				return app.Ui(() =>
 				{
-					Splash splash = (Splash)typeof(TorreNex).GetField("splash", Any).GetValue(second);
-					if (splash != null) splash.Close();
-					second.Dispose();
-				}
-			});
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
-			Assert.True(thread.Join(60000));
-			TorreNex.instance = first;
-			TrialDialog.instance = notice;
-			TrialDialog.info = info;
-			if (error != null) throw new Exception("Restart failed", error);
-			return result;
+					TorreNex second = new TorreNex();
+					try { return f(second); }
+					finally
+					{
+						Splash splash = (Splash)typeof(TorreNex).GetField("splash", Any).GetValue(second);
+						if (splash != null) splash.Close();
+						second.Dispose();
+					}
+				});
+			}
+			finally
+			{
+				TorreNex.instance = first;
+				TrialDialog.instance = notice;
+				TrialDialog.info = info;
+			}
 		}
 
 		[Fact]
@@ -267,7 +261,7 @@ namespace TorreNex.Tests
 				return p;
 			});
 			ContextMenu menu = app.Form.contextMenu;
-			FieldInfo wnd = typeof(Menu).GetField("Wnd", Any), tracker = typeof(Menu).GetField("tracker", Any);
+			FieldInfo wnd = typeof(Menu).GetField("Wnd", Any);
 			Exception painting = null;
 			System.Threading.ThreadExceptionEventHandler caught = (s, e) => painting = e.Exception;
 			Application.ThreadException += caught;
@@ -279,14 +273,17 @@ namespace TorreNex.Tests
 			}
 			finally
 			{
-				app.Ui(() => { object t = tracker.GetValue(menu); t.GetType().GetMethod("Deactivate", Any).Invoke(t, null); });
+				app.Ui(() => Close(menu));
 				Application.ThreadException -= caught;
 			}
 			Assert.True(app.WaitFor(() => wnd.GetValue(menu) == null, 20));
 			Assert.Null(painting);
 		}
 
-		void Close(Menu menu) { object t = typeof(Menu).GetField("tracker", Any).GetValue(menu); t.GetType().GetMethod("Deactivate", Any).Invoke(t, null); }
+		/// <summary>
+		/// Closes the shown menu as a click on one of its items does before that item's handler runs.
+		/// </summary>
+		static void Close(Menu menu) { object t = typeof(Menu).GetField("tracker", Any).GetValue(menu); t.GetType().GetMethod("Deactivate", Any).Invoke(t, null); }
 
 		string[] MakeThumbs(params string[] names)
 		{
