@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -20,24 +21,49 @@ namespace TorreNex.Tests
 		readonly App app = App.Get();
 		const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
+		/// <summary>
+		/// Verify reads the stored first-run date: none starts the trial and stores today, and a
+		/// date in the future or one that can't be read counts as run out.
+		/// </summary>
 		[Theory]
-		[InlineData(0, 30)]
-		[InlineData(12, 18)]
-		[InlineData(31, 0)]
-		[InlineData(-2, 0)]
-		public void NoticeCountsTheDaysLeftFromTheFirstRunAndGoesOnOnlyWhileAnyAreLeft(int daysAgo, int left)
+		[InlineData("", 30)]
+		[InlineData("12", 18)]
+		[InlineData("31", 0)]
+		[InlineData("-2", 0)]
+		[InlineData("notadate", 0)]
+		public void NoticeCountsTheDaysLeftFromTheFirstRunAndGoesOnOnlyWhileAnyAreLeft(string daysAgo, int left)
 		{
 			TrialInfo info = TrialDialog.info;
+			TrialDialog instance = TrialDialog.instance;
+			string firstRun = RegistryUtils.Read("FirstRun");
+			int days;
+			string stored = int.TryParse(daysAgo, out days) ? DateTime.Now.AddDays(-days).AddMinutes(-1).ToString("o", CultureInfo.InvariantCulture) : daysAgo;
 			try
 			{
-				TrialDialog.info = new TrialInfo { firstRun = DateTime.Now.AddDays(-daysAgo).AddMinutes(-1) };
+				RegistryUtils.Write("FirstRun", stored);
+				bool done = false;
+				app.Form.BeginInvoke(new Action(() => { TrialDialog.Verify(); done = true; }));
+				// The fixture goes on at a notice whose OK is enabled; a notice without one is
+				// left as the program leaves it, and closed here as a registered copy would be.
+				Assert.True(app.WaitFor(() => app.Ui(() => TrialDialog.instance != instance && (!TrialDialog.instance.Visible || !TrialDialog.instance.buttonContinue.Enabled))));
 				Assert.Equal(new[] { "True", (left > 0).ToString() }, app.Ui(() =>
 				{
-					using (TrialDialog notice = new TrialDialog())
-						return new[] { notice.Controls.OfType<Label>().Any(l => l.Text == string.Format(Resource.TriaVersionExpiresIn, left)).ToString(), notice.buttonContinue.Enabled.ToString() };
+					TrialDialog notice = TrialDialog.instance;
+					string[] seen = { notice.Controls.OfType<Label>().Any(l => l.Text == string.Format(Resource.TriaVersionExpiresIn, left)).ToString(), notice.buttonContinue.Enabled.ToString() };
+					TrialDialog.info.verified = true;
+					notice.Close();
+					return seen;
 				}));
+				Assert.True(app.WaitFor(() => done));
+				string now = RegistryUtils.Read("FirstRun");
+				DateTime written;
+				Assert.True(stored != "" ? now == stored : DateTime.TryParse(now, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out written) && (DateTime.Now - written).TotalMinutes < 1, now);
 			}
-			finally { TrialDialog.info = info; }
+			finally
+			{
+				app.Ui(() => { TrialDialog.info = info; TrialDialog.instance = instance; });
+				RegistryUtils.Write("FirstRun", firstRun);
+			}
 		}
 
 		[Fact]

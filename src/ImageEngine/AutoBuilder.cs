@@ -94,7 +94,7 @@ namespace ImageEngine
                 count++;
                 if (progressMonitor != null)
                     progressMonitor(count, Resource.RenderingImages, 
-                        string.Format(Resource.ProcessingOutOf, count, System.IO.Path.GetFileName(thumbLookup.name)));
+                        string.Format(Resource.ProcessingOutOf, count, imageLookups.Count));
 
                 // points[0] and points[2] are taken as opposite corners: (10,20) and (60,70) draw
                 // a 50 by 50 tile at (10,20).

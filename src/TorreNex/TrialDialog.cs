@@ -20,7 +20,7 @@ namespace TorreNex
 		internal bool verified;
 
 		/// <summary>
-		/// A first-run date in the future counts as run out.
+		/// A first-run date in the future, or one that can't be read, counts as run out.
 		/// </summary>
 		internal int DaysLeft
 		{
@@ -97,11 +97,14 @@ namespace TorreNex
 		{
 			info = new TrialInfo();
 			DateTime firstRun;
-			if (!DateTime.TryParse(RegistryUtils.Read("FirstRun"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out firstRun))
+			string stored = RegistryUtils.Read("FirstRun");
+			if (stored == "")
 			{
 				firstRun = DateTime.Now;
 				RegistryUtils.Write("FirstRun", firstRun.ToString("o", CultureInfo.InvariantCulture));
 			}
+			else if (!DateTime.TryParse(stored, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out firstRun))
+				firstRun = DateTime.MaxValue;
 			info.firstRun = firstRun;
 			info.key = RegistryUtils.Read("RegistrationKey");
 			if (!string.IsNullOrEmpty(info.key))
