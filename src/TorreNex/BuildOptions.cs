@@ -31,9 +31,6 @@ namespace TorreNex
 		private Button buttonOK;
 		private Button buttonCancel;
 
-		private double aspect;
-		private bool sizing;
-
 		internal int XTiles { get { return (int)numericX.Value; } }
 		internal int YTiles { get { return (int)numericY.Value; } }
 		internal bool ReuseImages { get { return checkReuse.Checked; } }
@@ -68,7 +65,7 @@ namespace TorreNex
 			}
 			SetValue(numericHue, hue);
 			SetValue(numericOpacity, opacity);
-			aspect = master != null ? (double)master.Width / master.Height : (double)width / height;
+			KeepAspect(numericWidth, numericHeight, master != null ? (double)master.Width / master.Height : (double)width / height);
 			SetValue(numericWidth, width);
 			SetValue(numericHeight, height);
 			radioStretch.Checked = ReadInt("Crop", (int)ImageEngine.Crop.Crop) == (int)ImageEngine.Crop.Scale;
@@ -86,20 +83,26 @@ namespace TorreNex
 			numeric.Value = Math.Max(numeric.Minimum, Math.Min(numeric.Maximum, value));
 		}
 
-		private void numericWidth_ValueChanged(object sender, EventArgs e)
+		/// <summary>
+		/// Keeps the target size at the given aspect while either side is changed.
+		/// </summary>
+		internal static void KeepAspect(NumericUpDown width, NumericUpDown height, double aspect)
 		{
-			if (sizing) return;
-			sizing = true;
-			SetValue(numericHeight, (int)Math.Round((double)numericWidth.Value / aspect));
-			sizing = false;
-		}
-
-		private void numericHeight_ValueChanged(object sender, EventArgs e)
-		{
-			if (sizing) return;
-			sizing = true;
-			SetValue(numericWidth, (int)Math.Round((double)numericHeight.Value * aspect));
-			sizing = false;
+			bool sizing = false;
+			width.ValueChanged += delegate
+			{
+				if (sizing) return;
+				sizing = true;
+				SetValue(height, (int)Math.Round((double)width.Value / aspect));
+				sizing = false;
+			};
+			height.ValueChanged += delegate
+			{
+				if (sizing) return;
+				sizing = true;
+				SetValue(width, (int)Math.Round((double)height.Value * aspect));
+				sizing = false;
+			};
 		}
 
 		private void buttonOK_Click(object sender, EventArgs e)
@@ -209,7 +212,6 @@ namespace TorreNex
 			this.numericWidth.Maximum = 30000;
 			this.numericWidth.Size = new Size(70, 20);
 			this.numericWidth.TabIndex = 0;
-			this.numericWidth.ValueChanged += new EventHandler(this.numericWidth_ValueChanged);
 
 			this.labelHeight.Location = new Point(176, 22);
 			this.labelHeight.Size = new Size(80, 13);
@@ -221,7 +223,6 @@ namespace TorreNex
 			this.numericHeight.Maximum = 30000;
 			this.numericHeight.Size = new Size(70, 20);
 			this.numericHeight.TabIndex = 1;
-			this.numericHeight.ValueChanged += new EventHandler(this.numericHeight_ValueChanged);
 
 			this.groupSize.Controls.Add(this.labelWidth);
 			this.groupSize.Controls.Add(this.numericWidth);

@@ -34,9 +34,6 @@ namespace TorreNex
 		private Button buttonOK;
 		private Button buttonCancel;
 
-		private double aspect;
-		private bool sizing;
-
 		internal int MaxThumbSize { get { return (int)numericMaxSize.Value; } }
 		internal int MinAngle { get { return (int)numericMin.Value; } }
 		internal int MaxAngle { get { return (int)numericMax.Value; } }
@@ -97,27 +94,12 @@ namespace TorreNex
 			BuildOptions.SetValue(numericHue, hue);
 			BuildOptions.SetValue(numericOpacity, opacity);
 			BuildOptions.SetValue(numericSteps, steps);
-			aspect = master != null ? (double)master.Width / master.Height : (double)width / height;
+			BuildOptions.KeepAspect(numericWidth, numericHeight, master != null ? (double)master.Width / master.Height : (double)width / height);
 			BuildOptions.SetValue(numericWidth, width);
 			BuildOptions.SetValue(numericHeight, height);
 			radioArrange[arrange >= 0 && arrange < radioArrange.Length ? arrange : 0].Checked = true;
 		}
 
-		private void numericWidth_ValueChanged(object sender, EventArgs e)
-		{
-			if (sizing) return;
-			sizing = true;
-			BuildOptions.SetValue(numericHeight, (int)Math.Round((double)numericWidth.Value / aspect));
-			sizing = false;
-		}
-
-		private void numericHeight_ValueChanged(object sender, EventArgs e)
-		{
-			if (sizing) return;
-			sizing = true;
-			BuildOptions.SetValue(numericWidth, (int)Math.Round((double)numericHeight.Value * aspect));
-			sizing = false;
-		}
 
 		private void buttonOK_Click(object sender, EventArgs e)
 		{
@@ -253,7 +235,6 @@ namespace TorreNex
 			this.numericWidth.Maximum = 30000;
 			this.numericWidth.Size = new Size(70, 20);
 			this.numericWidth.TabIndex = 0;
-			this.numericWidth.ValueChanged += new EventHandler(this.numericWidth_ValueChanged);
 
 			this.labelHeight.Location = new Point(176, 22);
 			this.labelHeight.Size = new Size(80, 13);
@@ -265,7 +246,6 @@ namespace TorreNex
 			this.numericHeight.Maximum = 30000;
 			this.numericHeight.Size = new Size(70, 20);
 			this.numericHeight.TabIndex = 1;
-			this.numericHeight.ValueChanged += new EventHandler(this.numericHeight_ValueChanged);
 
 			this.groupSize.Controls.Add(this.labelWidth);
 			this.groupSize.Controls.Add(this.numericWidth);
