@@ -44,6 +44,25 @@ namespace TorreNex.Tests
 		}
 
 		/// <summary>
+		/// Black over white, the white from row split down.
+		/// </summary>
+		public static string Split(string name, int w, int h, int split)
+		{
+			Directory.CreateDirectory(dir);
+			string file = Path.Combine(dir, name + ".png");
+			using (Bitmap b = new Bitmap(w, h))
+			{
+				using (Graphics g = Graphics.FromImage(b))
+				{
+					g.Clear(Color.White);
+					g.FillRectangle(Brushes.Black, 0, 0, w, split);
+				}
+				b.Save(file, ImageFormat.Png);
+			}
+			return file;
+		}
+
+		/// <summary>
 		/// An empty library, then the master and the images, as the menus load them.
 		/// </summary>
 		public static void Load(App app, string master, params string[] files)
@@ -222,6 +241,21 @@ namespace TorreNex.Tests
 			Bitmap t = app.Ui(() => new Bitmap(app.Form.targetBitmap));
 			Color l = t.GetPixel(15, 50), r = t.GetPixel(85, 50);
 			Assert.True(Lib.Near(l, Color.FromName(left), 30) && Lib.Near(r, Color.FromName(right), 30), l + " " + r);
+		}
+
+		/// <summary>
+		/// Ten tiles of 11 x 101 pixels across a 100 x 100 master: the last one is cut short by a
+		/// pixel and is matched on its own rows all the same, so the image split where the master
+		/// is wins over one split five rows higher.
+		/// </summary>
+		[Fact]
+		public void ATileCutShortByTheEdgeIsMatchedRowByRow()
+		{
+			string exact = Lib.Split("split50", 11, 101, 50);
+			Lib.Load(app, Lib.Split("master-split", 100, 100, 50), exact, Lib.Split("split45", 11, 101, 45));
+			Lib.Mosaic(app, 10, 1, 100, true, Crop.Scale);
+			Assert.Equal(10, app.Form.imageMapList.Count);
+			Assert.All(app.Form.imageMapList, i => Assert.Equal(exact, i.UrlOrFileName));
 		}
 
 		[Fact]

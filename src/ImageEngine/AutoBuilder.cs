@@ -114,6 +114,7 @@ namespace ImageEngine
                         thumbLookup.site, thumbLookup.title, thumbLookup.points, thumbLookup, new ColorRGBI()));
             }
 
+            graphics.Dispose();
             // Kept so that Dispose can hand the finished bitmap to the done callback.
             return _returnBitmap = targetBitmap;
         }

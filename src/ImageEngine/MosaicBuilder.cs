@@ -399,6 +399,7 @@ namespace ImageEngine {
                 }
             }
             while (index != 1);
+            graph.Dispose();
 
             sourceBitmap.UnlockBits(sourceBits);
             sourceBits = null;
@@ -433,7 +434,7 @@ namespace ImageEngine {
                     byte* pix1 = (byte*)sourceBits.Scan0;
                     // Columns past the source's right edge and rows past its bottom edge are not
                     // compared. Tiles on the last row and column are matched only on the part that
-                    // lies inside the image.
+                    // lies inside the image; the rest of each thumb row is skipped.
                     int j = Math.Min(ThumbSize.Width, sourceBitmap.Width - tileX);
                     for (int l = 0; l < ThumbSize.Height; l++) {
                         if (l + tileY >= sourceBitmap.Height)
@@ -444,6 +445,7 @@ namespace ImageEngine {
                             pix1Tmp++;
                             pix2++;
                         }
+                        pix2 += thumbLookups[idx].pix.Width - j;
                     }
                 }
                 catch (System.Exception _exp) {
@@ -485,6 +487,7 @@ namespace ImageEngine {
                     pix1Tmp++;
                     pix2++;
                 }
+                pix2 += thumb.pix.Width - j;
             }
             matchError.Normalize();
             matchError.R = matchError.R * buildParams.AdjustHue / 100;
@@ -546,6 +549,7 @@ namespace ImageEngine {
 
                 using (Bitmap tinted = CollageBuilder.Tint(thumb.bitmap, matchError))
                     gx.DrawImage(tinted, rectD, 0, 0, thumb.bitmap.Width, thumb.bitmap.Height, GraphicsUnit.Pixel, _attrib);
+                _attrib.Dispose();
 
                 thumb.pix = thumb.bitmap.LockBits(new System.Drawing.Rectangle(0, 0, thumb.bitmap.Width, thumb.bitmap.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
 
@@ -637,6 +641,7 @@ namespace ImageEngine {
                     if (!buildParams.ReuseImages)
                         thumb.available = false;
                 }
+                graph.Dispose();
             }
             sourceBits = null;
             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
@@ -812,7 +817,8 @@ namespace ImageEngine {
                     Rectangle rectBitmap2 = new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height);
 
                     graph.DrawImage(sourceBitmap, rectBitmap2, 0, 0, sourceBitmap.Width, sourceBitmap.Height, GraphicsUnit.Pixel, _attrib);
-
+                    _attrib.Dispose();
+                    graph.Dispose();
 
                 }
             
@@ -874,17 +880,18 @@ namespace ImageEngine {
                         bitmap = System.Drawing.Image.FromStream(stream);
                     }
                     catch {
-                        continue;
-                    }
-                    finally {
                         if (stream != null)
                             stream.Close();
+                        continue;
                     }
 
                     string url = thumbs[i].UrlOrFileName;
                     string title = thumbs[i].title;
                     string site = thumbs[i].site;
                     MosaicThumbLookup thumbLookup = new MosaicThumbLookup(bitmap, ThumbSize.Width, ThumbSize.Height, url, site, title, crop);
+                    // The image reads from its stream until the thumb has been drawn from it.
+                    bitmap.Dispose();
+                    stream.Close();
                     thumbLookups.Add(thumbLookup);
                     if (!thumbLookup.available && (this.logHandler != null)) {
                         this.logHandler("Failed to create bitmap: " + System.IO.Path.GetFileName(thumbs[i].name));
