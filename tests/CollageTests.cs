@@ -119,10 +119,11 @@ namespace TorreNex.Tests
 		}
 
 		/// <summary>
-		/// Saves the target as HTML of the kind named by its radio button, says No to the
-		/// preview, and returns the page.
+		/// Saves the target as HTML of the kind named by its radio button (and the viewer's size
+		/// when given), says No to the preview, and returns the page; when it is not to be saved,
+		/// checks that the save ends with another message and returns null.
 		/// </summary>
-		internal static string SaveHtml(App app, string radio, string path)
+		internal static string SaveHtml(App app, string radio, string path, string width = null, string height = null, bool saved = true)
 		{
 			int messages = app.Messages.Count;
 			app.Answer("No");
@@ -130,13 +131,17 @@ namespace TorreNex.Tests
 			htmlOptions opts = app.FindForm<htmlOptions>();
 			app.Ui(() =>
 			{
+				// The viewer's size applies to the deep zoom checked when the dialog opens.
+				Assert.True(((GroupBox)Field(opts, "groupBoxViewer")).Enabled);
 				((RadioButton)Field(opts, radio)).Checked = true;
+				if (width != null) ((TextBox)Field(opts, "textImageWidth")).Text = width;
+				if (height != null) ((TextBox)Field(opts, "textImageHeight")).Text = height;
 				((Button)Field(opts, "buttonOK")).PerformClick();
 			});
 			SaveFile(app, path);
 			Assert.True(app.WaitFor(() => app.Messages.Count > messages));
-			Assert.Equal(Resource.PreviewInBrowser, app.LastMessage);
-			return File.ReadAllText(path);
+			Assert.Equal(saved, Resource.PreviewInBrowser == app.LastMessage);
+			return saved ? File.ReadAllText(path) : null;
 		}
 
 		/// <summary>

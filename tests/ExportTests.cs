@@ -96,6 +96,31 @@ namespace TorreNex.Tests
 		}
 
 		/// <summary>
+		/// The magnifying glass sized in percent of the window, under a culture whose decimal mark
+		/// is a comma: the page's script still reads the factors as numbers. A size that is no
+		/// number is reported, and no preview is offered.
+		/// </summary>
+		[Fact]
+		public void MagnifyingGlassInPercentWritesNumbersInAnyCultureAndReportsABadSize()
+		{
+			App app = App.Get();
+			Mosaic(app);
+			// The menu's handler runs in the context of the thread that clicks it.
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				string page = Steps.SaveHtml(app, "radioMagnifyingGlass", Path.Combine(Steps.NewFolder(app), "glass.html"), "80%", "50%");
+				Assert.Contains("this.w=document.body.clientWidth*0.8;this.h=document.body.clientHeight*0.5;", page);
+				Steps.SaveHtml(app, "radioMagnifyingGlass", Path.Combine(Steps.NewFolder(app), "bad.html"), "wide%", "50%", false);
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
+		/// <summary>
 		/// The print dialog's layouts as printDoc_PrintPage draws them on a page in points (as a
 		/// printer's page is not in pixels): 300 x 450 points, a target of four coloured quarters
 		/// (Red, Green over Blue, Yellow); rows of samples at 10, 170, 280 and 440 points down,

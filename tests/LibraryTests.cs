@@ -244,6 +244,13 @@ namespace TorreNex.Tests
 			Assert.All(app.Ui(() => app.Form.thumbs.ToArray()), t => Assert.Equal(new[] { "Photos", host + "index.html" }, new[] { t.title, t.site }));
 			Assert.Equal(urls, CachedThumbs());
 			Assert.True(app.WaitFor(() => app.Form.thumbs.All(t => File.Exists(t.name)) && (int)app.Form.toolStripStatusLabel1.Tag == 0 && app.Form.toolStripStatusLabel1.Image == null, 60));
+			// With no page address, a relative image can't be fetched, and the ones after it still
+			// come; a secure address is taken as it is.
+			string secure = "https://127.0.0.1:" + app.Port + "/photos/5_s.jpg";
+			Drop(new DataObject(DataFormats.Html, "<html><body><img src='photos/4_s.jpg'><img src='" + secure + "'><img src='" + host + "photos/6_s.jpg'></body></html>"));
+			string[] added = app.Ui(() => app.Form.thumbs.Skip(urls.Count).Select(t => t.url).ToArray());
+			Assert.Equal(new[] { secure, host + "photos/6_s.jpg" }, added.Skip(1));
+			Assert.True(app.WaitFor(() => File.Exists(app.Form.thumbs.Last().name) && (int)app.Form.toolStripStatusLabel1.Tag == 0, 60));
 		}
 
 		/// <summary>

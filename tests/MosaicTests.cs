@@ -330,6 +330,21 @@ namespace TorreNex.Tests
 			Assert.Equal(Resource.ImagesMissingDownload, app.LastMessage);
 		}
 
+		/// <summary>
+		/// One image, in one row or one column, makes the whole target in its own shape.
+		/// </summary>
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void AutoArrangeOfOneImageMakesATargetOfItsShape(bool rows)
+		{
+			string one = Lib.Image("one", 60, 40, Color.Red);
+			Lib.Load(app, Lib.Image("grey", 100, 100, Color.Gray), one);
+			Lib.Arrange(app, rows, 1, 300);
+			Assert.Equal(rows ? new Size(300, 200) : new Size(450, 300), app.Form.targetBitmap.Size);
+			Assert.Equal(one, app.Form.imageMapList.Single().UrlOrFileName);
+		}
+
 		[Theory]
 		[InlineData(true)]
 		[InlineData(false)]

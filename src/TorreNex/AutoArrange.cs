@@ -166,6 +166,9 @@ namespace TorreNex
       float matrixTop  = 0;
       for (int row = 0; row < matrix.Count; ++row)
       {
+        // The first guess may ask for more rows than there are thumbs; the empty ones take no room.
+        if (matrix[row].Count == 0)
+          continue;
         /* Calculate the total ratio width, and use that in calculating scaleFactor */
         float matrixWidth = 0;
         for (int column = 0; column < matrix[row].Count; ++column)
@@ -204,8 +207,9 @@ namespace TorreNex
       scaledHeightFloat = (int)scaledHeightFloat;
 
       matrix.size        = new SizeF(scaledWidthFloat, scaledHeightFloat);
-      // The height box gets the truncated total plus one; its handler leaves it alone in row mode.
-      textBoxHeight.Text = (1 + (int)scaledHeightFloat).ToString();
+      // The height box gets the rows' total rounded to a whole pixel; its handler leaves it alone
+      // in row mode.
+      textBoxHeight.Text = ((int)Math.Round(matrixTop)).ToString();
     }
 
     /// <summary>
@@ -224,6 +228,8 @@ namespace TorreNex
 
       for (int column = 0; column < matrix.Count; ++column)
       {
+        if (matrix[column].Count == 0)
+          continue;
         float matrixHeight = 0;
         for (int row = 0; row < matrix[column].Count; ++row)
           matrixHeight += matrix[column][row].rh;
@@ -258,7 +264,7 @@ namespace TorreNex
       scaledHeightFloat = (int)scaledHeightFloat;
 
       matrix.size = new SizeF(scaledWidthFloat, scaledHeightFloat);
-      textBoxWidth.Text = (1 + (int)scaledWidthFloat).ToString();
+      textBoxWidth.Text = ((int)Math.Round(matrixLeft)).ToString();
     }
     #endregion
 
@@ -357,7 +363,7 @@ namespace TorreNex
         float width2  = (point.points[1].X - point.points[0].X) * ar.Width / (float) TargetWidth;
         float height2 = (point.points[3].Y - point.points[0].Y) * ar.Height / (float) TargetHeight;
 
-        Pen pen = new Pen(Color.Red);
+        Pen pen = Pens.Red;
 
         g.DrawRectangle(pen, left, top, width2, height2);
       }

@@ -93,12 +93,12 @@ namespace TorreNex
 						}
 						temp = temp.Substring(0, n);
 						temp = temp.Trim(new char[]{'\"', '\'', ' '}); 
-						if (!temp.StartsWith("http://"))
+						if (!temp.StartsWith("http://") && !temp.StartsWith("https://"))
 							temp = site + "/" + temp;
 						temp = temp.Replace("&amp;", "&");
 						// Keeps the last absolute address inside the value, which strips any
-						// wrapper address in front of it.
-						if ((n=temp.LastIndexOf("http://"))!=0)
+						// wrapper address in front of it; a value with none inside is kept whole.
+						if ((n=temp.LastIndexOf("http://"))>0)
 							temp = temp.Substring(n);
 						if (!urlCollection.Contains(temp))
 							urlCollection.Add(new DragItem(temp, url, title));

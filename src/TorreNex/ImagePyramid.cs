@@ -137,8 +137,9 @@ namespace TorreNex
                             // JPEG.
                             using (Bitmap destinationTile = new Bitmap(sourceWidth, sourceHeight, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
                             {
-                                Graphics.FromImage(destinationTile).DrawImage(image,
-                                    new Rectangle(0, 0, sourceWidth, sourceHeight), sourceRect, GraphicsUnit.Pixel);
+                                using (Graphics tileGraphics = Graphics.FromImage(destinationTile))
+                                    tileGraphics.DrawImage(image,
+                                        new Rectangle(0, 0, sourceWidth, sourceHeight), sourceRect, GraphicsUnit.Pixel);
                                 writer.WriteImage(destinationTile, level, column, row);
                             }
                         }
@@ -158,8 +159,11 @@ namespace TorreNex
                     graphics.DrawImage(image, new Rectangle(0, 0, width, height), new Rectangle(1, 0, image.Width - 1, image.Height), GraphicsUnit.Pixel);
                 else
                     graphics.DrawImage(image, new Rectangle(0, 0, width, height), new Rectangle(0, 0, image.Width, image.Height), GraphicsUnit.Pixel);
+                graphics.Dispose();
                 // Later iterations tile and scale this smaller bitmap instead of the caller's
-                // image.
+                // image, which is kept; each smaller one is freed once the next is made.
+                if (level != maxLevel)
+                    image.Dispose();
                 image = tempImage;
             }
         }

@@ -764,14 +764,14 @@ namespace TorreNex
 		#endregion
 
 		// Splash() -- put up the splash screen.
-		private Splash splash = null;
+		// Made with the form, before the splash thread starts, so OnLoad always has it to close.
+		private Splash splash = new Splash();
 		/// <summary>
 		/// Runs on its own thread so the splash keeps painting while the constructor loads the
 		/// project; ShowDialog blocks only this thread until OnLoad closes the dialog.
 		/// </summary>
 		internal void SplashThread()
 		{
-			splash = new Splash();
 			splash.ShowDialog();
 		}
 
@@ -874,7 +874,7 @@ namespace TorreNex
 							// The item for the current resource culture is shown checked.
 							filter.Checked = culture.Name == Resource.resourceCulture.Name;
 							this.languagesToolStripMenuItem.DropDownItems.Add(filter);
-							this.filtersToolStripMenuItem.Visible = true;
+							this.languagesToolStripMenuItem.Visible = true;
 						}
 					}
 				}
@@ -970,8 +970,8 @@ namespace TorreNex
 				{
 					this.masterFileName = fileName;
 					// src image
+					// The stream stays open while the image is copied, as the image reads from it.
 					System.Drawing.Image sourceImage = System.Drawing.Image.FromStream(fs);
-					fs.Close();
 
 					// An unverified trial caps the master at a 1024x1024 box; the notice appears
 					// once per process and only while the form is visible, so a capped load from
@@ -988,6 +988,7 @@ namespace TorreNex
 					}
 					else
 						this.masterBitmap = new Bitmap(sourceImage);
+					sourceImage.Dispose();
 
 					this.Text = Resource.TorreNex + " - " + Path.GetFileNameWithoutExtension(masterFileName);
 
@@ -1444,6 +1445,7 @@ namespace TorreNex
 				Color c2 = Color.FromArgb(Math.Max(0, e.BackColor.R - 40), Math.Max(0, e.BackColor.G - 40), Math.Max(0, e.BackColor.B - 40));
 				b = new LinearGradientBrush(e.Bounds, e.BackColor, c2, LinearGradientMode.Vertical);
 				e.Graphics.FillRectangle(b, e.Bounds);
+				b.Dispose();
 
 				Thumb thumb = SideBar.Items[e.Index] as Thumb;
 				Rectangle bitmapRect =
@@ -1986,9 +1988,14 @@ namespace TorreNex
 				if ((myStream = hsfdlg.OpenFile()) != null)
 				{
 					// save as jpeg
-					targetBitmap.Save(myStream, ImageFormat.Jpeg);
-
-					myStream.Close();
+					try
+					{
+						targetBitmap.Save(myStream, ImageFormat.Jpeg);
+					}
+					finally
+					{
+						myStream.Close();
+					}
 				}
 			}
 		}

@@ -154,7 +154,7 @@ namespace TorreNex {
     	
     	public static string GetDefaultBrowserPath() {
     		string key = @"htmlfile\shell\open\command";
-   		    Microsoft.Win32.RegistryKey registryKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(key, false);
+   		    using (Microsoft.Win32.RegistryKey registryKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(key, false))
  		    // Takes the text between the first pair of quotes in the registered open command,
  		    // which must begin with a quoted path.
  		    return ((string)registryKey.GetValue(null, null)).Split('\"')[1];
@@ -220,10 +220,13 @@ namespace TorreNex {
 		}
 		
 		public static string UrlToFilename(string name) {
-			if (name.StartsWith("http://")) {
-				name = name.Substring(7).Replace('/', Path.DirectorySeparatorChar);
+			if (name.StartsWith("http://") || name.StartsWith("https://")) {
+				name = name.Substring(name.IndexOf("//") + 2).Replace('/', Path.DirectorySeparatorChar);
 
 				name = name.Replace("?", "_").Replace(":", "_").Replace("=", "_").Replace("&", "_");
+				// A ".." segment would lead out of the cache folder, so it is renamed like the
+				// characters above.
+				name = string.Join(Path.DirectorySeparatorChar.ToString(), Array.ConvertAll(name.Split('/', '\\'), s => s == ".." ? "_" : s));
 				return CachePath + name;
 			}
 			else

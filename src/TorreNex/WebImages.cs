@@ -151,8 +151,11 @@ namespace TorreNex
                     MessageBox.Show(string.Format(Resource.FlickrImagesLoaded, imagesLoaded),
                                 Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
-            catch (Exception)
+            catch (Exception ex) when (!(ex is ThreadAbortException))
             {
+                // A failure not reported above ends the run with its message.
+                TorreNex.instance.ThreadFinished(null, 0);
+                MessageBox.Show(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -269,8 +272,11 @@ namespace TorreNex
                     MessageBox.Show(string.Format(Resource.FlickrImagesLoaded, imagesLoaded),
                                 Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
-            catch (Exception)
+            catch (Exception ex) when (!(ex is ThreadAbortException))
             {
+                // A failure not reported above ends the run with its message.
+                TorreNex.instance.ThreadFinished(null, 0);
+                MessageBox.Show(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -378,8 +384,11 @@ namespace TorreNex
                     MessageBox.Show(string.Format(Resource.FlickrImagesLoaded, imagesLoaded),
                                 Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
-            catch (Exception)
+            catch (Exception ex) when (!(ex is ThreadAbortException))
             {
+                // A failure not reported above ends the run with its message.
+                TorreNex.instance.ThreadFinished(null, 0);
+                MessageBox.Show(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -454,8 +463,11 @@ namespace TorreNex
                     MessageBox.Show(string.Format(Resource.PhotoBIMagesLoaded, imagesAdded),
                                 Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
-            catch (Exception)
+            catch (Exception ex) when (!(ex is ThreadAbortException))
             {
+                // A failure not reported above ends the run with its message.
+                TorreNex.instance.ThreadFinished(null, 0);
+                MessageBox.Show(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -523,8 +535,11 @@ namespace TorreNex
                     MessageBox.Show(string.Format(Resource.PhotoBIMagesLoaded, imagesAdded),
                                 Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
-            catch (Exception)
+            catch (Exception ex) when (!(ex is ThreadAbortException))
             {
+                // A failure not reported above ends the run with its message.
+                TorreNex.instance.ThreadFinished(null, 0);
+                MessageBox.Show(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -591,14 +606,15 @@ namespace TorreNex
                     // Get the data stream from Web response  
                     webStream = WebResp.GetResponseStream();
                     // Create an image using the stream
-                    System.Drawing.Image img = System.Drawing.Image.FromStream(webStream);
+                    using (System.Drawing.Image img = System.Drawing.Image.FromStream(webStream))
+                    {
+                        if (!Directory.Exists(Path.GetDirectoryName(thumb.name)))
+                            Directory.CreateDirectory(Path.GetDirectoryName(thumb.name));
 
-                    if (!Directory.Exists(Path.GetDirectoryName(thumb.name)))
-                        Directory.CreateDirectory(Path.GetDirectoryName(thumb.name));
-
-                    thumb.size = img.Size;
-                    // Always written as JPEG under thumb.name, whatever the source format.
-                    img.Save(thumb.name, ImageFormat.Jpeg);
+                        thumb.size = img.Size;
+                        // Always written as JPEG under thumb.name, whatever the source format.
+                        img.Save(thumb.name, ImageFormat.Jpeg);
+                    }
                 }
                 catch (Exception )
                 {
