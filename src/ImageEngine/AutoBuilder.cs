@@ -88,33 +88,38 @@ namespace ImageEngine
             graphics.SmoothingMode = SmoothingMode.HighQuality;
             graphics.PixelOffsetMode = PixelOffsetMode.HighQuality;
             graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
-            int count = 0;
-            foreach (ThumbLookup thumbLookup in imageLookups)
+            try
             {
-                count++;
-                if (progressMonitor != null)
-                    progressMonitor(count, Resource.RenderingImages, 
-                        string.Format(Resource.ProcessingOutOf, count, imageLookups.Count));
-
-                // points[0] and points[2] are taken as opposite corners: (10,20) and (60,70) draw
-                // a 50 by 50 tile at (10,20).
-                RectangleF rect = new RectangleF(
-                    thumbLookup.points[0].X,
-                    thumbLookup.points[0].Y,
-                    thumbLookup.points[2].X - thumbLookup.points[0].X,
-                    thumbLookup.points[2].Y - thumbLookup.points[0].Y);
-
-                string filename = Utils.UrlToFilename(thumbLookup.name);
-                using (System.Drawing.Image image = System.Drawing.Image.FromFile(filename))
+                int count = 0;
+                foreach (ThumbLookup thumbLookup in imageLookups)
                 {
-                    graphics.DrawImage(image, rect);
+                    count++;
+                    if (progressMonitor != null)
+                        progressMonitor(count, Resource.RenderingImages, 
+                            string.Format(Resource.ProcessingOutOf, count, imageLookups.Count));
+
+                    // points[0] and points[2] are taken as opposite corners: (10,20) and (60,70) draw
+                    // a 50 by 50 tile at (10,20).
+                    RectangleF rect = new RectangleF(
+                        thumbLookup.points[0].X,
+                        thumbLookup.points[0].Y,
+                        thumbLookup.points[2].X - thumbLookup.points[0].X,
+                        thumbLookup.points[2].Y - thumbLookup.points[0].Y);
+
+                    string filename = Utils.UrlToFilename(thumbLookup.name);
+                    using (System.Drawing.Image image = System.Drawing.Image.FromFile(filename))
+                    {
+                        graphics.DrawImage(image, rect);
+                    }
+
+                    imageMapList.Add(new ImageMapInfo(thumbLookup.name,
+                            thumbLookup.site, thumbLookup.title, thumbLookup.points, thumbLookup, new ColorRGBI()));
                 }
-
-                imageMapList.Add(new ImageMapInfo(thumbLookup.name,
-                        thumbLookup.site, thumbLookup.title, thumbLookup.points, thumbLookup, new ColorRGBI()));
             }
-
-            graphics.Dispose();
+            finally
+            {
+                graphics.Dispose();
+            }
             // Kept so that Dispose can hand the finished bitmap to the done callback.
             return _returnBitmap = targetBitmap;
         }

@@ -1098,7 +1098,8 @@ namespace TorreNex
 					w = 120;
 					h = e.Bounds.Height;
 
-					e.Graphics.FillRectangle(new SolidBrush(e.BackColor), e.Bounds);
+					using (SolidBrush back = new SolidBrush(e.BackColor))
+						e.Graphics.FillRectangle(back, e.Bounds);
 					e.Graphics.DrawImage(bmp, 
 						new Rectangle(
 						(e.Bounds.X + (e.Bounds.Width - w) / 2),
@@ -1487,6 +1488,8 @@ namespace TorreNex
 					b,
 					textRect,
 					StringFormat.GenericDefault);
+				if (b != Brushes.Red)
+					b.Dispose();
 
 				e.DrawFocusRectangle();
 			}
