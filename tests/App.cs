@@ -69,7 +69,10 @@ namespace TorreNex.Tests
 		{
 			if (TrialDialog.instance != null && TrialDialog.instance.Visible && TrialDialog.instance.buttonContinue.Enabled && !TrialDialog.instance.panelReg.Visible)
 				TrialDialog.instance.buttonContinue.PerformClick();
-			foreach (Form form in Application.OpenForms)
+			List<Form> forms = new List<Form>();
+			try { foreach (Form form in Application.OpenForms) forms.Add(form); }
+			catch (InvalidOperationException) { return; } // a window opened on another thread meanwhile
+			foreach (Form form in forms)
 			{
 				if (form.GetType().Name != "MessageBoxForm" || !form.Visible)
 					continue;

@@ -79,7 +79,7 @@ namespace ImageEngine
             }
             if (targetBitmap == null)
             {
-                MessageBox.Show(Resource.Error2LargeImage,
+                TorreNex.TorreNex.ShowMessage(Resource.Error2LargeImage,
                     Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return null;
             }

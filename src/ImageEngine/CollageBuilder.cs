@@ -336,7 +336,7 @@ namespace ImageEngine
 			}
 			catch (Exception ex) when (!(ex is ThreadAbortException))
 			{
-				MessageBox.Show(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				TorreNex.TorreNex.ShowMessage(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 			finally
 			{

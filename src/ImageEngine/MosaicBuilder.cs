@@ -722,7 +722,7 @@ namespace ImageEngine {
 
                     if ((bitmapTmp == null))
                     {
-                        System.Windows.Forms.MessageBox.Show(TorreNex.Resource.Error2LargeImage, TorreNex.Resource.TorreNex, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
+                        TorreNex.TorreNex.ShowMessage(TorreNex.Resource.Error2LargeImage, TorreNex.Resource.TorreNex, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
                         return bitmap;
                     }
 
@@ -838,7 +838,7 @@ namespace ImageEngine {
             }
             catch (System.Exception _ex)
             {
-                System.Windows.Forms.MessageBox.Show(_ex.Message);
+                TorreNex.TorreNex.ShowMessage(_ex.Message);
                 _returnValue = null;
             }
 

@@ -17,15 +17,22 @@ namespace TorreNex
 			FormBorderStyle = FormBorderStyle.None;
 			StartPosition = FormStartPosition.CenterScreen;
 			ShowInTaskbar = false;
+			// No scaling on load, which would measure text on the splash thread.
+			AutoScaleMode = AutoScaleMode.None;
 			BackColor = SystemColors.GradientActiveCaption;
 			ClientSize = new Size(360, 160);
-			Label label = new Label();
-			label.Dock = DockStyle.Fill;
-			label.TextAlign = ContentAlignment.MiddleCenter;
-			label.Font = new Font(FontFamily.GenericSansSerif, 24, FontStyle.Bold);
+			// The name is drawn here, on the main thread, into the background: Mono draws text from
+			// only one thread at a time safely, and the splash thread runs beside the main one.
 			// Not from Resource: the main thread loads the texts meanwhile.
-			label.Text = Application.ProductName;
-			Controls.Add(label);
+			BackgroundImage = new Bitmap(360, 160);
+			using (Graphics g = Graphics.FromImage(BackgroundImage))
+			using (Font font = new Font(FontFamily.GenericSansSerif, 24, FontStyle.Bold))
+			using (StringFormat format = new StringFormat())
+			{
+				g.Clear(BackColor);
+				format.Alignment = format.LineAlignment = StringAlignment.Center;
+				g.DrawString(Application.ProductName, font, Brushes.Black, new RectangleF(0, 0, 360, 160), format);
+			}
 		}
 
 		internal new void Close()

@@ -1714,6 +1714,17 @@ namespace TorreNex
 			catch { }
 		}
 
+		/// <summary>
+		/// MessageBox.Show for the worker threads: the box is shown on the main window's thread,
+		/// since Mono draws text from only one thread at a time safely.
+		/// </summary>
+		internal static DialogResult ShowMessage(string text, string caption = "", MessageBoxButtons buttons = MessageBoxButtons.OK, MessageBoxIcon icon = MessageBoxIcon.None)
+		{
+			if (!instance.InvokeRequired)
+				return MessageBox.Show(text, caption, buttons, icon);
+			return (DialogResult)instance.Invoke(new Func<DialogResult>(() => MessageBox.Show(text, caption, buttons, icon)));
+		}
+
 		// Thread to build mosaic.
 		private void BuildMosaic()
 		{
@@ -1740,7 +1751,7 @@ namespace TorreNex
 				{
 					// Closes the progress dialog and restores the UI before the error is shown.
 					ThreadFinished(null, 0);
-					MessageBox.Show(e.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
+					ShowMessage(e.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 			}
 		}
@@ -1816,7 +1827,7 @@ namespace TorreNex
 				{
 					// just close the progress dialog and restore UI if it dies.
 					ThreadFinished(null, 0);
-					MessageBox.Show(e.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
+					ShowMessage(e.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 			}
 		}
@@ -1881,7 +1892,7 @@ namespace TorreNex
 				{
 					// just close the progress dialog and restore UI if it dies.
 					ThreadFinished(null, 0);
-					MessageBox.Show(e.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
+					ShowMessage(e.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 
 			}

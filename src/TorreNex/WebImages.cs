@@ -63,7 +63,7 @@ namespace TorreNex
                         // Any search failure ends the run without saving the project.
                         TorreNex.instance.ThreadFinished(null, 0);
 
-                        MessageBox.Show(ex.Message, Resource.TorreNex,
+                        TorreNex.ShowMessage(ex.Message, Resource.TorreNex,
                             MessageBoxButtons.OK, MessageBoxIcon.Error);
                         return;
                     }
@@ -78,7 +78,7 @@ namespace TorreNex
                         {
                             TorreNex.instance.ThreadFinished(null, 0);
 
-                            MessageBox.Show(string.Format(Resource.NoImagesWithTags, flickrOptions.KeyWords),
+                            TorreNex.ShowMessage(string.Format(Resource.NoImagesWithTags, flickrOptions.KeyWords),
                                 Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             return;
                         }
@@ -148,14 +148,14 @@ namespace TorreNex
                 TorreNex.instance.SaveProject(null);
                 TorreNex.instance.ThreadFinished(null, 0);
                 if (imagesLoaded > 0)
-                    MessageBox.Show(string.Format(Resource.FlickrImagesLoaded, imagesLoaded),
+                    TorreNex.ShowMessage(string.Format(Resource.FlickrImagesLoaded, imagesLoaded),
                                 Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex) when (!(ex is ThreadAbortException))
             {
                 // A failure not reported above ends the run with its message.
                 TorreNex.instance.ThreadFinished(null, 0);
-                MessageBox.Show(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                TorreNex.ShowMessage(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -198,7 +198,7 @@ namespace TorreNex
                 {
                     TorreNex.instance.ThreadFinished(null, 0);
 
-                    MessageBox.Show(string.Format(Resource.UserNotFound, flickrOptions.User),
+                    TorreNex.ShowMessage(string.Format(Resource.UserNotFound, flickrOptions.User),
                             Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
@@ -269,14 +269,14 @@ namespace TorreNex
                 TorreNex.instance.SaveProject(null);
                 TorreNex.instance.ThreadFinished(null, 0);
                 if (imagesLoaded > 0)
-                    MessageBox.Show(string.Format(Resource.FlickrImagesLoaded, imagesLoaded),
+                    TorreNex.ShowMessage(string.Format(Resource.FlickrImagesLoaded, imagesLoaded),
                                 Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex) when (!(ex is ThreadAbortException))
             {
                 // A failure not reported above ends the run with its message.
                 TorreNex.instance.ThreadFinished(null, 0);
-                MessageBox.Show(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                TorreNex.ShowMessage(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -311,7 +311,7 @@ namespace TorreNex
                 {
                     TorreNex.instance.ThreadFinished(null, 0);
 
-                    MessageBox.Show(string.Format(Resource.GroupNotFound, flickrOptions.Group),
+                    TorreNex.ShowMessage(string.Format(Resource.GroupNotFound, flickrOptions.Group),
                             Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
@@ -381,14 +381,14 @@ namespace TorreNex
                 TorreNex.instance.SaveProject(null);
                 TorreNex.instance.ThreadFinished(null, 0);
                 if (imagesLoaded > 0)
-                    MessageBox.Show(string.Format(Resource.FlickrImagesLoaded, imagesLoaded),
+                    TorreNex.ShowMessage(string.Format(Resource.FlickrImagesLoaded, imagesLoaded),
                                 Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex) when (!(ex is ThreadAbortException))
             {
                 // A failure not reported above ends the run with its message.
                 TorreNex.instance.ThreadFinished(null, 0);
-                MessageBox.Show(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                TorreNex.ShowMessage(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -421,7 +421,7 @@ namespace TorreNex
                     {
                         TorreNex.instance.ThreadFinished(null, 0);
 
-                        MessageBox.Show(string.Format(Resource.NoImagesWithKeyword, photobucketOptions.KeyWords),
+                        TorreNex.ShowMessage(string.Format(Resource.NoImagesWithKeyword, photobucketOptions.KeyWords),
                             Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return;
                     }
@@ -446,7 +446,7 @@ namespace TorreNex
                         }
                         catch (Exception ex)
                         {
-                            MessageBox.Show(ex.Message, Resource.TorreNex,
+                            TorreNex.ShowMessage(ex.Message, Resource.TorreNex,
                                 MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
                     }
@@ -460,14 +460,14 @@ namespace TorreNex
                 TorreNex.instance.SaveProject(null);
                 TorreNex.instance.ThreadFinished(null, 0);
                 if (imagesAdded > 0)
-                    MessageBox.Show(string.Format(Resource.PhotoBIMagesLoaded, imagesAdded),
+                    TorreNex.ShowMessage(string.Format(Resource.PhotoBIMagesLoaded, imagesAdded),
                                 Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex) when (!(ex is ThreadAbortException))
             {
                 // A failure not reported above ends the run with its message.
                 TorreNex.instance.ThreadFinished(null, 0);
-                MessageBox.Show(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                TorreNex.ShowMessage(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -495,7 +495,7 @@ namespace TorreNex
                 {
                     TorreNex.instance.ThreadFinished(null, 0);
 
-                    MessageBox.Show(string.Format(Resource.UserNotFound, photobucketOptions.User),
+                    TorreNex.ShowMessage(string.Format(Resource.UserNotFound, photobucketOptions.User),
                         Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
@@ -523,7 +523,7 @@ namespace TorreNex
                     }
                     catch (Exception ex)
                     {
-                        MessageBox.Show(ex.Message, Resource.TorreNex,
+                        TorreNex.ShowMessage(ex.Message, Resource.TorreNex,
                             MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                 }
@@ -532,14 +532,14 @@ namespace TorreNex
                 // The summary appears whenever the album was non-empty, even if no thumb was
                 // accepted.
                 if (photos.Count > 0)
-                    MessageBox.Show(string.Format(Resource.PhotoBIMagesLoaded, imagesAdded),
+                    TorreNex.ShowMessage(string.Format(Resource.PhotoBIMagesLoaded, imagesAdded),
                                 Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex) when (!(ex is ThreadAbortException))
             {
                 // A failure not reported above ends the run with its message.
                 TorreNex.instance.ThreadFinished(null, 0);
-                MessageBox.Show(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                TorreNex.ShowMessage(ex.Message, Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -765,7 +765,7 @@ namespace TorreNex
                 TorreNex.instance.UpdateUiState();
             });
             if (!result)
-                MessageBox.Show(Resource.ErrorFailedToDownload + failedImages,
+                TorreNex.ShowMessage(Resource.ErrorFailedToDownload + failedImages,
                             Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             // Cleared after the message so the next run starts with an empty list.
             failedImages = string.Empty;
