@@ -24,14 +24,14 @@ namespace TorreNex
 			// The name is drawn here, on the main thread, into the background: Mono draws text from
 			// only one thread at a time safely, and the splash thread runs beside the main one.
 			// Not from Resource: the main thread loads the texts meanwhile.
-			BackgroundImage = new Bitmap(360, 160);
+			BackgroundImage = new Bitmap(ClientSize.Width, ClientSize.Height);
 			using (Graphics g = Graphics.FromImage(BackgroundImage))
 			using (Font font = new Font(FontFamily.GenericSansSerif, 24, FontStyle.Bold))
 			using (StringFormat format = new StringFormat())
 			{
 				g.Clear(BackColor);
 				format.Alignment = format.LineAlignment = StringAlignment.Center;
-				g.DrawString(Application.ProductName, font, Brushes.Black, new RectangleF(0, 0, 360, 160), format);
+				g.DrawString(Application.ProductName, font, Brushes.Black, ClientRectangle, format);
 			}
 		}
 
