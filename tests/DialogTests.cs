@@ -10,8 +10,8 @@ using Xunit;
 namespace TorreNex.Tests
 {
 	/// <summary>
-	/// Help > Options (J20), Help > Online help, "more online" and About (J23), and the library's
-	/// image details dialog (J6).
+	/// Help > Options, Help > Online help, "more online" and About, and the library's image
+	/// details dialog.
 	/// </summary>
 	[Collection("App")]
 	public class DialogTests

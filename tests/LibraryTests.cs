@@ -13,8 +13,8 @@ using Xunit;
 namespace TorreNex.Tests
 {
 	/// <summary>
-	/// Start and restart (J1), master image (J2), the image library: images, folders, drops and its
-	/// menu (J3-J6), projects (J7) and languages (J21).
+	/// Start and restart, master image, the image library: images, folders, drops and its menu,
+	/// projects and languages.
 	/// </summary>
 	[Collection("App")]
 	public class LibraryTests

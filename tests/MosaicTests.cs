@@ -168,8 +168,8 @@ namespace TorreNex.Tests
 	}
 
 	/// <summary>
-	/// Render > Photo mosaic with the progress dialog (J8), missing web images fetched before a
-	/// build (J19), Render > Auto arrange (J10), and the rules they rest on.
+	/// Render > Photo mosaic with the progress dialog, missing web images fetched before a
+	/// build, Render > Auto arrange, and the rules they rest on.
 	/// </summary>
 	[Collection("App")]
 	public class MosaicTests

@@ -9,8 +9,8 @@ using Xunit;
 namespace TorreNex.Tests
 {
 	/// <summary>
-	/// The target view after a build (J12): the tile under the mouse in both view modes, its
-	/// menu's Erase and Use different, Master and Target; and Resize (J13).
+	/// The target view after a build: the tile under the mouse in both view modes, its
+	/// menu's Erase and Use different, Master and Target; and Resize.
 	/// </summary>
 	[Collection("App")]
 	public class TargetViewTests

@@ -12,8 +12,8 @@ using Xunit;
 namespace TorreNex.Tests
 {
 	/// <summary>
-	/// The trial notice, Help > Unlock against the stand-in licence server, and the trial's limits
-	/// (J22). The tests go on with the trial, as a user does.
+	/// The trial notice, Help > Unlock against the stand-in licence server, and the trial's limits.
+	/// The tests go on with the trial, as a user does.
 	/// </summary>
 	[Collection("App")]
 	public class TrialTests

@@ -30,7 +30,7 @@ namespace TorreNex.Tests
 
 	/// <summary>
 	/// File > Image library > Load from Flickr and Load from Photobucket against the stand-in
-	/// server (J17, J18), and the server's answers through the program's own clients (issue 11).
+	/// server, and the server's answers through the program's own clients.
 	/// </summary>
 	[Collection("App")]
 	public class WebTests
