@@ -11,16 +11,16 @@ namespace ImageEngine
 		{
 			for (int i=0; i<Count; i++)
 			{
-				ImageMapInfo info1 = this[i];
+				ImageMapInfo info = this[i];
 				// Stored error lists belong to the old geometry and are dropped before the corners
 				// move.
-				info1.errors = null;
+				info.errors = null;
 				for (int j=0; j<4; j++)
 				{
 					// Each corner is scaled then truncated toward zero, so corners land on whole
 					// pixels; for example a scale of 1.5 turns X 7 into 10.
-					info1.points[j].X = (float) ((int)(scaleX * info1.points[j].X));
-					info1.points[j].Y = (float) ((int)(scaleY * info1.points[j].Y));
+					info.points[j].X = (int)(scaleX * info.points[j].X);
+					info.points[j].Y = (int)(scaleY * info.points[j].Y);
 				}
 			}
 		}
@@ -30,13 +30,13 @@ namespace ImageEngine
 			foreach (ImageMapInfo info in this)
 			{
 				// Matches by reference, so an equal but separate ThumbLookup is not found.
-				if ((object)info.thumbLookup == (object)thumb)
+				if (info.thumbLookup == thumb)
 					return true;
 			}
 			return false;
 		}
 
-		internal void ReleaseErrroLists()
+		internal void ReleaseErrorLists()
 		{
 			foreach (ImageMapInfo info in this)
 			{

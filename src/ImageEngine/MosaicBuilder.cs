@@ -37,7 +37,7 @@ namespace ImageEngine {
             catch (System.Exception ex) {
             }
         }
-        System.Drawing.SizeF lastThumbSize = ((System.Drawing.SizeF)(new System.Drawing.Size()));
+        System.Drawing.SizeF lastThumbSize = new System.Drawing.SizeF();
         
 
         ImageEngine.Crop lastCrop = Crop.NotSet;
@@ -297,8 +297,8 @@ namespace ImageEngine {
             // a pixel and leave no rounding gaps. Positions and map corners use the exact float
             // size. For a 1000 px target with 30 columns, ThumbSize.Width is 34 and
             // ThumbSizeF.Width is about 33.33.
-            System.Drawing.Size ThumbSize = new System.Drawing.Size((int)(bitmap.Width / numHorTiles) + 1, (int)(bitmap.Height / numVerTiles) + 1);
-            System.Drawing.SizeF ThumbSizeF = new System.Drawing.SizeF((float)(bitmap.Width / (float)numHorTiles), (float)(bitmap.Height / (float)numVerTiles));
+            System.Drawing.Size ThumbSize = new System.Drawing.Size(bitmap.Width / numHorTiles + 1, bitmap.Height / numVerTiles + 1);
+            System.Drawing.SizeF ThumbSizeF = new System.Drawing.SizeF(bitmap.Width / (float)numHorTiles, bitmap.Height / (float)numVerTiles);
 
             lock (sourceBitmap)
             {
@@ -369,10 +369,10 @@ namespace ImageEngine {
                 // index never becomes 0 here, so the value numTiles stands for tile 0. Tiles are
                 // numbered row by row from 0 to numTiles - 1; with 10 columns, index 23 is column
                 // 3 of row 2.
-                int wiTile = (index == numTiles) ? 0 : index;
+                int tileIndex = (index == numTiles) ? 0 : index;
                 
-                int pieceX = wiTile % numHorTiles;
-                int pieceY = wiTile / numHorTiles;
+                int pieceX = tileIndex % numHorTiles;
+                int pieceY = tileIndex / numHorTiles;
 
                 // x and y truncate the exact positions, so each tile starts on the pixel at or to
                 // the left of its float position.
@@ -507,7 +507,7 @@ namespace ImageEngine {
                 // of 51 adds 51 to red. (A colour-matrix translation would do the same on Windows,
                 // but libgdiplus wraps results below 0.) Alpha is scaled by transparency / 255, so a
                 // value of 255 draws the thumb fully opaque.
-                float _alpha = (float)transparency / 255f;
+                float _alpha = transparency / 255f;
                 float[][] Filtrice = 
                 {
                     new float[] {1, 0, 0, 0, 0},
@@ -681,8 +681,8 @@ namespace ImageEngine {
                 {
                     scaled = true;
 
-                    float si = ((float)(buildParams.TargetWidth)) / ((float)(bitmap.Width));
-                    float sj = ((float)(buildParams.TargetHeight)) / ((float)(bitmap.Height));
+                    float si = (float)buildParams.TargetWidth / bitmap.Width;
+                    float sj = (float)buildParams.TargetHeight / bitmap.Height;
 
                     // Thumbs and the current target bitmap are freed before the larger bitmap is
                     // allocated, to leave memory for it.
@@ -778,7 +778,7 @@ namespace ImageEngine {
                     }
 
                     // add transparency to source image
-                    float alpha = ((float)(255 - buildParams.Transparency) / (float)255);
+                    float alpha = (255 - buildParams.Transparency) / 255f;
                     float[][]Filtrice = {
                         new float[] {
                                 1,
@@ -814,9 +814,8 @@ namespace ImageEngine {
                     ColorMatrix _CM = new ColorMatrix(Filtrice);
                     ImageAttributes _attrib = new ImageAttributes();
                     _attrib.SetColorMatrix(_CM);
-                    Rectangle rectBitmap2 = new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height);
 
-                    graph.DrawImage(sourceBitmap, rectBitmap2, 0, 0, sourceBitmap.Width, sourceBitmap.Height, GraphicsUnit.Pixel, _attrib);
+                    graph.DrawImage(sourceBitmap, new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height), 0, 0, sourceBitmap.Width, sourceBitmap.Height, GraphicsUnit.Pixel, _attrib);
                     _attrib.Dispose();
                     graph.Dispose();
 
@@ -828,7 +827,7 @@ namespace ImageEngine {
                 if (scaled) 
                 {
                     thumbLookups.Release();
-                    imageMapList.ReleaseErrroLists();
+                    imageMapList.ReleaseErrorLists();
                 }
 
 
