@@ -800,8 +800,8 @@ namespace TorreNex
 		{
             instance = this;
 			// Thread to put up the splash screen.
-			Thread thread1 = new Thread(new ThreadStart(this.SplashThread));
-			thread1.Start();
+			Thread splashThread = new Thread(new ThreadStart(this.SplashThread));
+			splashThread.Start();
 
 			TrialDialog.Verify();
 			InitializeComponent();
@@ -1114,7 +1114,6 @@ namespace TorreNex
 				// and if we continue, we get a exception again, "Object is currently in use elsewhere".
 				if (ex.Message == "Parameter is not valid.")
 					return;
-				Pen p = new Pen(Color.Red);
 				e.Graphics.FillRectangle(Brushes.Red, e.Bounds);
 				e.Graphics.DrawString(Resource.FaildLoadImage+ex.Message,  this.Font, Brushes.Black, e.Bounds.X, e.Bounds.Y);
 			}
@@ -1601,31 +1600,31 @@ namespace TorreNex
 				// check that the web image support is present. without it we crash.
 				if (!WebImages.CheckPresent()) return;
 
-				BuildOptions rwdlg = new BuildOptions(this.masterBitmap, buildParams);
-				if (DialogResult.OK == rwdlg.ShowDialog())
+				BuildOptions mosaicDlg = new BuildOptions(this.masterBitmap, buildParams);
+				if (DialogResult.OK == mosaicDlg.ShowDialog())
 				{
-					this.XTiles = rwdlg.XTiles;
-					this.YTiles = rwdlg.YTiles;
+					this.XTiles = mosaicDlg.XTiles;
+					this.YTiles = mosaicDlg.YTiles;
 					// A loaded buildParams object is reused, so the dialog values below are
 					// written into it as well.
 					bParams = this.buildParams != null ? this.buildParams : new ImageEngine.BuildParams();
-					bParams.ReuseImages = rwdlg.ReuseImages;
-					bParams.AdjustHue = rwdlg.AdjustHue;
-					bParams.TargetWidth = rwdlg.TargetWidth;
-					bParams.TargetHeight = rwdlg.TargetHeight;
+					bParams.ReuseImages = mosaicDlg.ReuseImages;
+					bParams.AdjustHue = mosaicDlg.AdjustHue;
+					bParams.TargetWidth = mosaicDlg.TargetWidth;
+					bParams.TargetHeight = mosaicDlg.TargetHeight;
 					// The dialog value is inverted: 0 becomes 255 and 55 becomes 200.
-					bParams.Transparency = 255 - rwdlg.Transparency;
+					bParams.Transparency = 255 - mosaicDlg.Transparency;
 					bParams.RenderingEngine = ImageEngine.BuildParams.RenderingEngines.Mosaic;
 
-					crop = rwdlg.Crop;
-					SetBuilidingUI(true);
+					crop = mosaicDlg.Crop;
+					SetBuildingUI(true);
 
-					Thread thread1 = new Thread(new ThreadStart(this.BuildMosaic));
-					thread1.Priority = ThreadPriority.Highest;
+					Thread buildThread = new Thread(new ThreadStart(this.BuildMosaic));
+					buildThread.Priority = ThreadPriority.Highest;
 
 					// progressDialog must be set before the thread starts, since BuildMosaic reads
 					// it on the worker thread.
-					progressDialog = new Progress(thread1, string.Format(Resource.BuildingMosaic, Path.GetFileName(this.masterFileName)));
+					progressDialog = new Progress(buildThread, string.Format(Resource.BuildingMosaic, Path.GetFileName(this.masterFileName)));
 
 					progressDialog.progressBar.Maximum = thumbs.Count;
 					progressDialog.progressBar.Value = 0;
@@ -1634,7 +1633,7 @@ namespace TorreNex
 					targetBitmap = (Bitmap)masterBitmap.Clone();
 					
 					progressDialog.Show();
-					thread1.Start();
+					buildThread.Start();
 				}
 			}
 			catch (Exception ex)
@@ -1653,9 +1652,7 @@ namespace TorreNex
 			{
 				try
 				{
-					ImageEngine.DoneCallbackHandler _ThreadFinished =
-						new ImageEngine.DoneCallbackHandler(ThreadFinished);
-					this.Invoke(_ThreadFinished, new object[] { bitmap, phase });
+					this.Invoke(new ImageEngine.DoneCallbackHandler(ThreadFinished), new object[] { bitmap, phase });
 				}
 				catch (Exception)
 				{
@@ -1689,7 +1686,7 @@ namespace TorreNex
 
 				this.progressDialog = null;
 				UpdateUiState();
-				this.SetBuilidingUI(false);
+				this.SetBuildingUI(false);
 			}
 		}
 
@@ -1783,10 +1780,10 @@ namespace TorreNex
 					bParams.Arrange = collageDlg.Arrange;
 					bParams.RenderingEngine = ImageEngine.BuildParams.RenderingEngines.Collage;
 
-					SetBuilidingUI(true);
+					SetBuildingUI(true);
 
-					Thread thread1 = new Thread(new ThreadStart(this.BuildCollage));
-					this.progressDialog = new Progress(thread1, string.Format(Resource.BuildingCollage, Path.GetFileName(this.masterFileName)));
+					Thread buildThread = new Thread(new ThreadStart(this.BuildCollage));
+					this.progressDialog = new Progress(buildThread, string.Format(Resource.BuildingCollage, Path.GetFileName(this.masterFileName)));
 
 					progressDialog.progressBar.Maximum = thumbs.Count;
 					progressDialog.progressBar.Value = 0;
@@ -1794,7 +1791,7 @@ namespace TorreNex
 					targetBitmap = (Bitmap)masterBitmap.Clone();
 
 					progressDialog.Show();
-					thread1.Start();
+					buildThread.Start();
 				}
 			}
 			catch (Exception ex)
@@ -1853,16 +1850,16 @@ namespace TorreNex
 				bParams.RenderingEngine = ImageEngine.BuildParams.RenderingEngines.Collage;
 				imageLookups = auto.ImageLookups;
 
-				SetBuilidingUI(true);
+				SetBuildingUI(true);
 
-				Thread thread1 = new Thread(new ThreadStart(this.BuildAutoArrange));
-				this.progressDialog = new Progress(thread1, Resource.BuildingAutoArranged);
+				Thread buildThread = new Thread(new ThreadStart(this.BuildAutoArrange));
+				this.progressDialog = new Progress(buildThread, Resource.BuildingAutoArranged);
 
 				progressDialog.progressBar.Maximum = thumbs.Count;
 				progressDialog.progressBar.Value = 0;
 
 				progressDialog.Show();
-				thread1.Start();
+				buildThread.Start();
 			}
 
 		}
@@ -1907,16 +1904,14 @@ namespace TorreNex
 			{
 				this.pictureBox1.Dock = DockStyle.None;
 				this.pictureBox1.SizeMode = PictureBoxSizeMode.Normal;
-				string tip;
-				this.toolBestFit.ToolTipText = this.toolBestFit.Text = tip = Resource.ScaleToFit;
+				this.toolBestFit.ToolTipText = this.toolBestFit.Text = Resource.ScaleToFit;
 				this.toolBestFit.Image = global::TorreNex.Properties.Resources.minus;
 			}
 			else
 			{
 				this.pictureBox1.Dock = DockStyle.Fill;
 				this.pictureBox1.SizeMode = PictureBoxSizeMode.Zoom;
-				string tip;
-				this.toolBestFit.ToolTipText = this.toolBestFit.Text = tip = Resource.ActualSize;
+				this.toolBestFit.ToolTipText = this.toolBestFit.Text = Resource.ActualSize;
 				this.toolBestFit.Image = global::TorreNex.Properties.Resources.plus;
 			}
 		}
@@ -1945,7 +1940,7 @@ namespace TorreNex
 				{
 					// isTarget is decided by reference, so only the targetBitmap object itself
 					// counts as the target.
-					pictureBox1.isTarget = (object)bitmap == (object)targetBitmap;
+					pictureBox1.isTarget = bitmap == targetBitmap;
 					if (!object.ReferenceEquals(this.pictureBox1.Image, bitmap))
 					{
 						this.pictureBox1.SuspendLayout();
@@ -1987,19 +1982,19 @@ namespace TorreNex
 
 			Stream myStream;
 			// Open a new dlg
-			SaveFileDialog hsfdlg = new SaveFileDialog();
-			hsfdlg.Filter = "JPG files (*.jpg)|*.jpg|All files (*.*)|*.*";
+			SaveFileDialog saveDlg = new SaveFileDialog();
+			saveDlg.Filter = "JPG files (*.jpg)|*.jpg|All files (*.*)|*.*";
 			// Index 2 is "All files"; the image is written as JPEG whatever extension is chosen.
-			hsfdlg.FilterIndex = 2;
-			hsfdlg.InitialDirectory = RegistryUtils.Read("LastDirectory");
-			hsfdlg.DefaultExt = ".jpg";
-			hsfdlg.AddExtension = true;
+			saveDlg.FilterIndex = 2;
+			saveDlg.InitialDirectory = RegistryUtils.Read("LastDirectory");
+			saveDlg.DefaultExt = ".jpg";
+			saveDlg.AddExtension = true;
 
-			if (hsfdlg.ShowDialog() == DialogResult.OK)
+			if (saveDlg.ShowDialog() == DialogResult.OK)
 			{
-				RegistryUtils.Write("LastDirectory", Path.GetDirectoryName(hsfdlg.FileName));
+				RegistryUtils.Write("LastDirectory", Path.GetDirectoryName(saveDlg.FileName));
 
-				if ((myStream = hsfdlg.OpenFile()) != null)
+				if ((myStream = saveDlg.OpenFile()) != null)
 				{
 					// save as jpeg
 					try
@@ -2023,15 +2018,15 @@ namespace TorreNex
 			if (DialogResult.OK == opts.ShowDialog())
 			{
 				// Open a new dlg
-				SaveFileDialog hsfdlg = new SaveFileDialog();
-				hsfdlg.Filter = "html files (*.html)|*.html|All files (*.*)|*.*";
-				hsfdlg.FilterIndex = 1;
-				hsfdlg.InitialDirectory = RegistryUtils.Read("LastDirectory");
+				SaveFileDialog saveDlg = new SaveFileDialog();
+				saveDlg.Filter = "html files (*.html)|*.html|All files (*.*)|*.*";
+				saveDlg.FilterIndex = 1;
+				saveDlg.InitialDirectory = RegistryUtils.Read("LastDirectory");
 
-				if (hsfdlg.ShowDialog() == DialogResult.OK)
+				if (saveDlg.ShowDialog() == DialogResult.OK)
 				{
 					// The page uses the tile map from the last build.
-					opts.Save(hsfdlg.FileName, this.targetBitmap, this.imageMapList);
+					opts.Save(saveDlg.FileName, this.targetBitmap, this.imageMapList);
 				}
 			}
 		}
@@ -2052,7 +2047,7 @@ namespace TorreNex
 			this.printToolStripMenuItem.Enabled = this.saveToolStripMenuItem.Enabled = this.targetBitmap != null && this.progressDialog == null;
 		}
 
-		private void SetBuilidingUI(bool building)
+		private void SetBuildingUI(bool building)
 		{
 			fileToolStripMenuItem.Enabled =
 				toolsToolStripMenuItem.Enabled = !building;
@@ -2192,20 +2187,20 @@ namespace TorreNex
 		// for the target image - decide whether to show the menu and which items are enabled
 		private void contextMenuTarget_Opening(object sender, CancelEventArgs e)
 		{
-			ContextMenuStrip contextMenuStrip1 = sender as ContextMenuStrip;
-			if (contextMenuStrip1 == null)
+			ContextMenuStrip menu = sender as ContextMenuStrip;
+			if (menu == null)
 				return;
-			TorreNexPictureBox pb1 = contextMenuStrip1.SourceControl as TorreNexPictureBox;
-			if (pb1 == null)
+			TorreNexPictureBox pictureBox = menu.SourceControl as TorreNexPictureBox;
+			if (pictureBox == null)
 				return;
 
 			// With no highlighted tile the menu is not shown.
-			if (pb1.highlight == null)
+			if (pictureBox.highlight == null)
 			{
 				e.Cancel = true;
 			}
-			if (pb1.highlight != null)
-				this.contextMenuTarget.Items[1].Enabled = pb1.highlight.thumbLookup.bitmap != null;
+			if (pictureBox.highlight != null)
+				this.contextMenuTarget.Items[1].Enabled = pictureBox.highlight.thumbLookup.bitmap != null;
 		}
 
 		private void menuErase_Click(object sender, System.EventArgs e)
@@ -2347,18 +2342,18 @@ namespace TorreNex
 			ResizeDialog resize = data as ResizeDialog;
 			if (bParams.RenderingEngine == ImageEngine.BuildParams.RenderingEngines.Mosaic)
 			{
-				using (ImageEngine.MosaicBuilder b = new ImageEngine.MosaicBuilder())
+				using (ImageEngine.MosaicBuilder mosaicBuilder = new ImageEngine.MosaicBuilder())
 				{
-					b.ProgressMonitor += new Progress.ProgressMonitor(progressDialog.ShowProgress);
-					targetBitmap = b.Redraw(ref masterBitmap, ref targetBitmap, imageMapList, bParams, null);
+					mosaicBuilder.ProgressMonitor += new Progress.ProgressMonitor(progressDialog.ShowProgress);
+					targetBitmap = mosaicBuilder.Redraw(ref masterBitmap, ref targetBitmap, imageMapList, bParams, null);
 				}
 			}
 			else
 			{
-				using (ImageEngine.CollageBuilder c = new ImageEngine.CollageBuilder())
+				using (ImageEngine.CollageBuilder collageBuilder = new ImageEngine.CollageBuilder())
 				{
-					c.ProgressMonitor += new Progress.ProgressMonitor(progressDialog.ShowProgress);
-					targetBitmap = c.Redraw(ref masterBitmap, ref targetBitmap, imageMapList, bParams, null);
+					collageBuilder.ProgressMonitor += new Progress.ProgressMonitor(progressDialog.ShowProgress);
+					targetBitmap = collageBuilder.Redraw(ref masterBitmap, ref targetBitmap, imageMapList, bParams, null);
 				}
 			}
 			ThreadFinished(targetBitmap, 3); 
