@@ -216,8 +216,8 @@ namespace TorreNex.Tests
 			Assert.Throws<FlickrNet.FlickrException>(() => new FlickrNet.Flickr("bad").PhotosGetRecent(5, 1));
 
 			Photobucket.Photobucket pb = new Photobucket.Photobucket("pb-key", "pb-secret");
-			Assert.Equal(new[] { 4, 2, 0 }, new[] { 1, 2, 3 }.Select(n => pb.SearchKewordFiles("red", 1, 4, n).Count));
-			Assert.Null(new Photobucket.Photobucket("pb-key", "bad").SearchKewordFiles("red", 1, 4, 1));
+			Assert.Equal(new[] { 4, 2, 0 }, new[] { 1, 2, 3 }.Select(n => pb.SearchKeywordFiles("red", 1, 4, n).Count));
+			Assert.Null(new Photobucket.Photobucket("pb-key", "bad").SearchKeywordFiles("red", 1, 4, 1));
 			Assert.Null(new Photobucket.Photobucket("bad", "pb-secret").SearchAlbum("bob", 1));
 
 			Assert.False(TrialDialog.Register("NOT-A-KEY"));

@@ -37,7 +37,7 @@ namespace Photobucket
 		/// <summary>
 		/// Page page (from 1) of count public photos matching keywords.
 		/// </summary>
-		internal List<Photo> SearchKewordFiles(string keywords, int imageSize, int count, int page)
+		internal List<Photo> SearchKeywordFiles(string keywords, int imageSize, int count, int page)
 		{
 			return Get("search/" + Encode(keywords), imageSize, "page", page.ToString(), "perpage", count.ToString());
 		}

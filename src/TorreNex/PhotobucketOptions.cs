@@ -44,7 +44,7 @@ namespace TorreNex
         /// it.
         /// </summary>
         internal string ApiKey { get { string apiKey = RegistryUtils.Read("PhotobucketAPIKey"); if (!string.IsNullOrEmpty(apiKey)) return apiKey; else return APIkey; } }
-        internal string SecretKey { get { string apiKey = RegistryUtils.Read("PhotobucketSecretKey"); if (!string.IsNullOrEmpty(apiKey)) return apiKey; else return APIprivateKey; } }
+        internal string SecretKey { get { string secretKey = RegistryUtils.Read("PhotobucketSecretKey"); if (!string.IsNullOrEmpty(secretKey)) return secretKey; else return APIprivateKey; } }
 
 
         int count = 20;
@@ -86,13 +86,13 @@ namespace TorreNex
                 textBoxFlickrImages.Text = RegistryUtils.Read("PbImageCount");
         }
 
-        private void radioButton1_CheckedChanged(object sender, EventArgs e)
+        private void radioButtonFIBT_CheckedChanged(object sender, EventArgs e)
         {
             groupBoxFIBT.Enabled = true;
             groupBoxGUI.Enabled = false;
         }
 
-        private void radioButton2_CheckedChanged(object sender, EventArgs e)
+        private void radioButtonGUI_CheckedChanged(object sender, EventArgs e)
         {
             groupBoxFIBT.Enabled = false;
             groupBoxGUI.Enabled = true;
@@ -245,7 +245,7 @@ namespace TorreNex
             this.radioButtonFIBT.TabIndex = 19;
             this.radioButtonFIBT.TabStop = true;
             this.radioButtonFIBT.UseVisualStyleBackColor = true;
-            this.radioButtonFIBT.CheckedChanged += new System.EventHandler(this.radioButton1_CheckedChanged);
+            this.radioButtonFIBT.CheckedChanged += new System.EventHandler(this.radioButtonFIBT_CheckedChanged);
             // 
             // radioButtonGUI
             // 
@@ -255,7 +255,7 @@ namespace TorreNex
             this.radioButtonGUI.Size = new System.Drawing.Size(14, 13);
             this.radioButtonGUI.TabIndex = 20;
             this.radioButtonGUI.UseVisualStyleBackColor = true;
-            this.radioButtonGUI.CheckedChanged += new System.EventHandler(this.radioButton2_CheckedChanged);
+            this.radioButtonGUI.CheckedChanged += new System.EventHandler(this.radioButtonGUI_CheckedChanged);
             // 
             // radioButtonLarge
             // 

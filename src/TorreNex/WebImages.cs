@@ -402,7 +402,7 @@ namespace TorreNex
                 Photobucket.Photobucket photobucket = new Photobucket.Photobucket(photobucketOptions.ApiKey, photobucketOptions.SecretKey);
 
                 // Photobucket paging starts at 1, unlike the Flickr loops.
-                int imagesLoaded = 0, page = 1, imagesAdded = 0;
+                int imagesLoaded = 0, page = 1, imagesReturned = 0;
                 for (int remaining = photobucketOptions.Count; remaining > 0; )
                 {
                     // At most 100 photos per request.
@@ -410,7 +410,7 @@ namespace TorreNex
 
                     progressDialog.ShowProgress(imagesLoaded, Resource.InfoConnected, 
                             string.Format(Resource.SearchingPhotoBFor, photobucketOptions.KeyWords));
-                    List<Photobucket.Photobucket.Photo> photos = photobucket.SearchKewordFiles(photobucketOptions.KeyWords,
+                    List<Photobucket.Photobucket.Photo> photos = photobucket.SearchKeywordFiles(photobucketOptions.KeyWords,
                         photobucketOptions.ImageSize, getCount, page);
                     page++;
 
@@ -450,8 +450,7 @@ namespace TorreNex
                                 MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
                     }
-                    // imagesAdded counts every photo returned, not only those added.
-                    imagesAdded += photos.Count;
+                    imagesReturned += photos.Count;
                     // A short page means the results ran out: asking for 100 and getting 40 stops
                     // the loop. A full page subtracts the full request.
                     if (getCount > photos.Count) remaining = 0;
@@ -459,8 +458,8 @@ namespace TorreNex
                 }
                 TorreNex.instance.SaveProject(null);
                 TorreNex.instance.ThreadFinished(null, 0);
-                if (imagesAdded > 0)
-                    TorreNex.ShowMessage(string.Format(Resource.PhotoBIMagesLoaded, imagesAdded),
+                if (imagesReturned > 0)
+                    TorreNex.ShowMessage(string.Format(Resource.PhotoBIMagesLoaded, imagesReturned),
                                 Resource.TorreNex, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex) when (!(ex is ThreadAbortException))
@@ -555,10 +554,10 @@ namespace TorreNex
         {
             try
             {
-                Queue<Thumb> objList = data as Queue<Thumb>;
-                while (objList.Count > 0)
+                Queue<Thumb> queue = data as Queue<Thumb>;
+                while (queue.Count > 0)
                 {
-                    Thumb thumb = objList.Dequeue();
+                    Thumb thumb = queue.Dequeue();
                     getWebImage(thumb);
                     TorreNex.instance.SideBar.Invalidate();
                 }
