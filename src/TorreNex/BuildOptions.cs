@@ -35,7 +35,7 @@ namespace TorreNex
 		internal int YTiles { get { return (int)numericY.Value; } }
 		internal bool ReuseImages { get { return checkReuse.Checked; } }
 		internal int AdjustHue { get { return (int)numericHue.Value; } }
-		internal int Transparency { get { return (int)numericOpacity.Value; } }
+		internal int MasterOpacity { get { return (int)numericOpacity.Value; } }
 		internal int TargetWidth { get { return (int)numericWidth.Value; } }
 		internal int TargetHeight { get { return (int)numericHeight.Value; } }
 		internal ImageEngine.Crop Crop { get { return radioStretch.Checked ? ImageEngine.Crop.Scale : ImageEngine.Crop.Crop; } }
@@ -111,7 +111,7 @@ namespace TorreNex
 			RegistryUtils.Write("YTiles", YTiles.ToString());
 			RegistryUtils.Write("ReuseImages", ReuseImages ? "1" : "0");
 			RegistryUtils.Write("AdjustHue", AdjustHue.ToString());
-			RegistryUtils.Write("Opacity", Transparency.ToString());
+			RegistryUtils.Write("Opacity", MasterOpacity.ToString());
 			RegistryUtils.Write("Crop", ((int)Crop).ToString());
 			RegistryUtils.Write("TargetWidth", TargetWidth.ToString());
 			RegistryUtils.Write("TargetHeight", TargetHeight.ToString());

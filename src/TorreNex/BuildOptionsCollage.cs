@@ -39,7 +39,7 @@ namespace TorreNex
 		internal int MaxAngle { get { return (int)numericMax.Value; } }
 		internal bool ReuseImages { get { return checkReuse.Checked; } }
 		internal int AdjustHue { get { return (int)numericHue.Value; } }
-		internal int Transparency { get { return (int)numericOpacity.Value; } }
+		internal int MasterOpacity { get { return (int)numericOpacity.Value; } }
 		internal int Steps { get { return (int)numericSteps.Value; } }
 		internal int TargetWidth { get { return (int)numericWidth.Value; } }
 		internal int TargetHeight { get { return (int)numericHeight.Value; } }
@@ -108,7 +108,7 @@ namespace TorreNex
 			RegistryUtils.Write("CollageMaxAngle", MaxAngle.ToString());
 			RegistryUtils.Write("ReuseImages", ReuseImages ? "1" : "0");
 			RegistryUtils.Write("AdjustHue", AdjustHue.ToString());
-			RegistryUtils.Write("Opacity", Transparency.ToString());
+			RegistryUtils.Write("Opacity", MasterOpacity.ToString());
 			RegistryUtils.Write("CollageSteps", Steps.ToString());
 			RegistryUtils.Write("CollageArrange", Arrange.ToString());
 			RegistryUtils.Write("TargetWidth", TargetWidth.ToString());

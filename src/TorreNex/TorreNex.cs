@@ -1613,7 +1613,7 @@ namespace TorreNex
 					bParams.TargetWidth = mosaicDlg.TargetWidth;
 					bParams.TargetHeight = mosaicDlg.TargetHeight;
 					// The dialog value is inverted: 0 becomes 255 and 55 becomes 200.
-					bParams.Transparency = 255 - mosaicDlg.Transparency;
+					bParams.Transparency = 255 - mosaicDlg.MasterOpacity;
 					bParams.RenderingEngine = ImageEngine.BuildParams.RenderingEngines.Mosaic;
 
 					crop = mosaicDlg.Crop;
@@ -1776,7 +1776,7 @@ namespace TorreNex
 					bParams.TargetHeight = collageDlg.TargetHeight;
 					// At least one step, even if the dialog returns 0.
 					bParams.Steps = Math.Max (1, collageDlg.Steps);
-					bParams.Transparency = 255 - collageDlg.Transparency;
+					bParams.Transparency = 255 - collageDlg.MasterOpacity;
 					bParams.Arrange = collageDlg.Arrange;
 					bParams.RenderingEngine = ImageEngine.BuildParams.RenderingEngines.Collage;
 

@@ -15,7 +15,7 @@ namespace TorreNex
 		internal ImageMapInfo highlight = null;
 
 		/// <summary>
-		/// Image pixels per view pixel and the image's offset in the view; in Zoom mode the
+		/// View pixels per image pixel and the image's offset in the view; in Zoom mode the
 		/// image is scaled to fit and centred.
 		/// </summary>
 		void GetZoom(out float scale, out PointF offset)
