@@ -9,7 +9,7 @@ namespace TorreNex
   {
     private Button buttonCancel;
     private Button buttonOK;
-    private Panel pictureBox1;
+    private Panel panelPreview;
     private GroupBox groupResize;
     private TextBox textBoxHeight;
     private Label label5;
@@ -38,7 +38,7 @@ namespace TorreNex
     {
       this.buttonCancel = new System.Windows.Forms.Button();
       this.buttonOK = new System.Windows.Forms.Button();
-      this.pictureBox1 = new System.Windows.Forms.Panel();
+      this.panelPreview = new System.Windows.Forms.Panel();
       this.groupResize = new System.Windows.Forms.GroupBox();
       this.textBoxHeight = new System.Windows.Forms.TextBox();
       this.label5 = new System.Windows.Forms.Label();
@@ -77,14 +77,14 @@ namespace TorreNex
       this.buttonOK.Text = Resource.OK;
       this.buttonOK.UseVisualStyleBackColor = true;
       // 
-      // pictureBox1
+      // panelPreview
       // 
-      this.pictureBox1.BackColor = System.Drawing.Color.Transparent;
-      this.pictureBox1.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-      this.pictureBox1.Location = new System.Drawing.Point(12, 12);
-      this.pictureBox1.Name = "pictureBox1";
-      this.pictureBox1.Size = new System.Drawing.Size(320, 320);
-      this.pictureBox1.TabIndex = 14;
+      this.panelPreview.BackColor = System.Drawing.Color.Transparent;
+      this.panelPreview.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+      this.panelPreview.Location = new System.Drawing.Point(12, 12);
+      this.panelPreview.Name = "panelPreview";
+      this.panelPreview.Size = new System.Drawing.Size(320, 320);
+      this.panelPreview.TabIndex = 14;
       // 
       // groupResize
       // 
@@ -230,7 +230,7 @@ namespace TorreNex
       this.Controls.Add(this.radioButtonRowMatrix);
       this.Controls.Add(this.groupBoxRowMatrix);
       this.Controls.Add(this.groupResize);
-      this.Controls.Add(this.pictureBox1);
+      this.Controls.Add(this.panelPreview);
       this.Controls.Add(this.buttonCancel);
       this.Controls.Add(this.buttonOK);
       this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;

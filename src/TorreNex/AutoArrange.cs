@@ -68,12 +68,12 @@ namespace TorreNex
       for (int row = 0; row < rowsOrColumns; ++row)
         matrix.Add(new Row());
 
-      int left = thumbs.Count;
-      int row2i = 0;
-      int rowsOrColumns2 = rowsOrColumns;
+      int thumbsLeft = thumbs.Count;
+      int group = 0;
+      int groupsLeft = rowsOrColumns;
       // Each group takes the remaining count divided by the remaining groups, so the remainder
       // lands in the later groups. With 10 thumbs in 3 rows that gives 3, 3, 4.
-      int j = left / rowsOrColumns2;
+      int groupQuota = thumbsLeft / groupsLeft;
       for (int i = 0; i < thumbs.Count; ++i)
       {
         try
@@ -86,19 +86,19 @@ namespace TorreNex
 
           // A zero dimension means the thumb has no usable size, so the ratio is read from the
           // image file instead.
-          if (thumbs[i].size.Width == 0 || thumbs[i].size.Height == 0)
+          if (thumb.size.Width == 0 || thumb.size.Height == 0)
           {
-            string fileName = Utils.UrlToFilename(thumbs[i].name);
-            using (Image lImage = Image.FromFile(fileName))
+            string fileName = Utils.UrlToFilename(thumb.name);
+            using (Image image = Image.FromFile(fileName))
             {
               if (radioButtonRowMatrix.Checked)
               {
-                tLookup.rw = (float)lImage.PhysicalDimension.Width / (float)lImage.PhysicalDimension.Height;
+                tLookup.rw = image.PhysicalDimension.Width / image.PhysicalDimension.Height;
                 tLookup.rh = 1;
               }
               else if (radioButtonColumnMatrix.Checked)
               {
-                tLookup.rh = (float)lImage.PhysicalDimension.Height / (float)lImage.PhysicalDimension.Width;
+                tLookup.rh = image.PhysicalDimension.Height / image.PhysicalDimension.Width;
                 tLookup.rw = 1;
               }
             }
@@ -107,16 +107,16 @@ namespace TorreNex
           {
             if (radioButtonRowMatrix.Checked)
             {
-              tLookup.rw = (float)thumb.size.Width / (float)thumb.size.Height;
+              tLookup.rw = (float)thumb.size.Width / thumb.size.Height;
               tLookup.rh = 1;
             }
             else if (radioButtonColumnMatrix.Checked)
             {
-              tLookup.rh = (float)thumb.size.Height / (float)thumb.size.Width;
+              tLookup.rh = (float)thumb.size.Height / thumb.size.Width;
               tLookup.rw = 1;
             }
           }
-          matrix[row2i].Add(tLookup);
+          matrix[group].Add(tLookup);
         }
         catch (Exception)
         {
@@ -126,16 +126,16 @@ namespace TorreNex
         {
           // Runs even when an image fails, so a skipped thumb still uses up a slot in its group's
           // quota.
-          left--;
+          thumbsLeft--;
         }
 
-        j--;
-        if (j <= 0)
+        groupQuota--;
+        if (groupQuota <= 0)
         {
-          rowsOrColumns2--;
-          row2i++;
-          if (rowsOrColumns2 > 0)
-            j = left / rowsOrColumns2;
+          groupsLeft--;
+          group++;
+          if (groupsLeft > 0)
+            groupQuota = thumbsLeft / groupsLeft;
         }
       }
 
@@ -241,8 +241,8 @@ namespace TorreNex
         for (int row = 0; row < matrix[column].Count; ++row)
         {
           ThumbLookup tLookup = matrix[column][row];
-          tLookup.rw = tLookup.rw *= scaleFactor;
-          tLookup.rh = tLookup.rh *= scaleFactor;
+          tLookup.rw *= scaleFactor;
+          tLookup.rh *= scaleFactor;
 
           imageLookups.Add(tLookup);
 
@@ -278,10 +278,10 @@ namespace TorreNex
     {
       while (true)
       {
-        List<int> factors = GetPrimeFactors(count);
-        if (factors.Count > 0)
+        List<int> divisors = GetDivisors(count);
+        if (divisors.Count > 0)
         {
-          int height = factors[factors.Count - 1];
+          int height = divisors[divisors.Count - 1];
           int width  = count / height;
 
           if ((width / (double) height) < 2.0)
@@ -295,25 +295,25 @@ namespace TorreNex
     /// Returns every divisor i with 2 &lt;= i &lt; sqrt(value), prime or not. The bound is strict,
     /// so the root of a perfect square is left out.
     /// </summary>
-    private List<int> GetPrimeFactors(int value)
+    private List<int> GetDivisors(int value)
     {
-      List<int> factors = new List<int>();
+      List<int> divisors = new List<int>();
       for (int i = 2; i < Math.Sqrt(value); ++i)
       {
         if (value % i == 0)
-          factors.Add(i);
+          divisors.Add(i);
       }
       
-      return factors;
+      return divisors;
     }
     #endregion
 
     #endregion
 
     #region Event handlers
-    protected override void OnPaint(PaintEventArgs paintEvnt)
+    protected override void OnPaint(PaintEventArgs e)
     {
-      Graphics g = paintEvnt.Graphics;
+      Graphics g = e.Graphics;
 
       // The matrix is built on first paint from a near-square guess.
       if (matrix == null)
@@ -336,36 +336,33 @@ namespace TorreNex
       }
 
       /* Calculate preview rectangle */
-      int width  = pictureBox1.Width;
-      int height = pictureBox1.Height;
+      int width  = panelPreview.Width;
+      int height = panelPreview.Height;
 
       // The longer side fills the panel and the other follows the matrix proportions. 1600x1200 in
       // a 320 panel gives 320x240, centred 40 down.
       if (matrix.size.Width > matrix.size.Height)
-        height = (int) (matrix.size.Height * pictureBox1.Width / matrix.size.Width);
+        height = (int) (matrix.size.Height * panelPreview.Width / matrix.size.Width);
       else
-        width = (int) (matrix.size.Width * pictureBox1.Height / matrix.size.Height);
+        width = (int) (matrix.size.Width * panelPreview.Height / matrix.size.Height);
 
-      Rectangle ar = new Rectangle
+      Rectangle preview = new Rectangle
       (
-        pictureBox1.Left + (pictureBox1.Width - width) / 2,
-        pictureBox1.Top  + (pictureBox1.Height - height) / 2,
+        panelPreview.Left + (panelPreview.Width - width) / 2,
+        panelPreview.Top  + (panelPreview.Height - height) / 2,
         width-1, height-1
       );
       
-      Random rnd = new Random();
-      foreach (ThumbLookup point in ImageLookups)
+      foreach (ThumbLookup lookup in ImageLookups)
       {
         // Cell points are in target pixels, so they are mapped into the preview through the
         // current width and height boxes.
-        float left   = ar.Left + ar.Width * point.points[0].X / (float) TargetWidth;
-        float top    = ar.Top  + ar.Height * point.points[0].Y / (float) TargetHeight;
-        float width2  = (point.points[1].X - point.points[0].X) * ar.Width / (float) TargetWidth;
-        float height2 = (point.points[3].Y - point.points[0].Y) * ar.Height / (float) TargetHeight;
+        float left   = preview.Left + preview.Width * lookup.points[0].X / TargetWidth;
+        float top    = preview.Top  + preview.Height * lookup.points[0].Y / TargetHeight;
+        float cellWidth  = (lookup.points[1].X - lookup.points[0].X) * preview.Width / TargetWidth;
+        float cellHeight = (lookup.points[3].Y - lookup.points[0].Y) * preview.Height / TargetHeight;
 
-        Pen pen = Pens.Red;
-
-        g.DrawRectangle(pen, left, top, width2, height2);
+        g.DrawRectangle(Pens.Red, left, top, cellWidth, cellHeight);
       }
     }
 
@@ -506,7 +503,7 @@ namespace TorreNex
       if (radioButtonRowMatrix.Checked && int.TryParse(textNumRows.Text, out rows) && rows > 0)
         BuildMatrix(rows);
 
-      pictureBox1.Invalidate();
+      panelPreview.Invalidate();
     }
 
     private void radioButtonColumnMatrix_CheckedChanged(object sender, EventArgs e)
@@ -521,7 +518,7 @@ namespace TorreNex
       if (radioButtonColumnMatrix.Checked && int.TryParse(textNumColumns.Text, out columns) && columns > 0)
         BuildMatrix(columns);
 
-      pictureBox1.Invalidate();
+      panelPreview.Invalidate();
     }
   }
 
