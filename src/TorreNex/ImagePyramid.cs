@@ -13,8 +13,8 @@ namespace TorreNex
         /// Interior tiles span 1 + 254 + 1 = 256 pixels once the one-pixel overlap is added on both
         /// sides.
         /// </summary>
-        const int TILESIZE = 254;
-        const int OVERLAP = 1;
+        internal const int TILESIZE = 254;
+        internal const int OVERLAP = 1;
 
         static Progress progressDialog = null;
 
@@ -61,7 +61,7 @@ namespace TorreNex
 
             for (int level = maxLevel; level >= 0; --level)
             {
-                decimal tileSizeDec = (decimal)TILESIZE;
+                decimal tileSizeDec = TILESIZE;
 
                 if ((width <= TILESIZE) && (height <= TILESIZE))
                 {
@@ -71,8 +71,8 @@ namespace TorreNex
                 {
                     // Same column and row formula as ProcessPyramid, e.g. width 1000 gives
                     // ceil((1000 + 3) / 254) = 4 columns.
-                    count += (int)Math.Ceiling((decimal)(width + (int)Math.Floor((decimal)width / tileSizeDec)) / tileSizeDec)
-                           * (int)Math.Ceiling((decimal)(height + (int)Math.Floor((decimal)height / tileSizeDec)) / tileSizeDec);
+                    count += (int)Math.Ceiling((width + (int)Math.Floor(width / tileSizeDec)) / tileSizeDec)
+                           * (int)Math.Ceiling((height + (int)Math.Floor(height / tileSizeDec)) / tileSizeDec);
                 }
                 // Halves with rounding up, matching the downscale in ProcessPyramid: 1000, 500,
                 // 250, ...
@@ -101,36 +101,36 @@ namespace TorreNex
                 }
                 else
                 {
-                    decimal tileSizeDec = (decimal)TILESIZE;
+                    decimal tileSizeDec = TILESIZE;
 
-                    int columns = (int)Math.Ceiling((decimal)(image.Width + (int)Math.Floor((decimal)image.Width / tileSizeDec)) / tileSizeDec);
-                    int rows = (int)Math.Ceiling((decimal)(image.Height + (int)Math.Floor((decimal)image.Height / tileSizeDec)) / tileSizeDec);
+                    int columns = (int)Math.Ceiling((image.Width + (int)Math.Floor(image.Width / tileSizeDec)) / tileSizeDec);
+                    int rows = (int)Math.Ceiling((image.Height + (int)Math.Floor(image.Height / tileSizeDec)) / tileSizeDec);
 
                     for (int column = 0; column < columns; column++)
                     {
                         int x = (column * TILESIZE);
                         // The first column takes 254 + 1 pixels (trailing overlap only); later
                         // columns start one pixel earlier and take 256.
-                        int sourceX = TILESIZE + 1;
+                        int spanWidth = TILESIZE + OVERLAP;
                         if (x > 0)
                         {
-                            sourceX++;
+                            spanWidth++;
                             x--;
                         }
                         for (int row = 0; row < rows; row++)
                         {
                             int y = (row * TILESIZE);
-                            int sourceY = TILESIZE + 1;
+                            int spanHeight = TILESIZE + OVERLAP;
                             if (y > 0)
                             {
-                                sourceY++;
+                                spanHeight++;
                                 y--;
                             }
 
                             // Clamps the last column or row to the pixels actually left in the
                             // image.
-                            int sourceWidth = width - x < sourceX ? width - x : sourceX;
-                            int sourceHeight = height - y < sourceY ? height - y : sourceY;
+                            int sourceWidth = width - x < spanWidth ? width - x : spanWidth;
+                            int sourceHeight = height - y < spanHeight ? height - y : spanHeight;
                             Rectangle sourceRect = new Rectangle(x, y, sourceWidth, sourceHeight);
 
                             // Tiles are drawn onto a 24-bit RGB bitmap before being written as
@@ -192,28 +192,28 @@ namespace TorreNex
                 path = Path.Combine(Path.GetDirectoryName(filename), name + "_files");
                 Directory.CreateDirectory(path);
 
-                TextWriter safs = new StreamWriter(Path.Combine(path, name + ".xml"));
+                TextWriter descriptor = new StreamWriter(Path.Combine(path, name + ".xml"));
                 path = Path.Combine(path, name + "_files");
                 Directory.CreateDirectory(path);
 
-                safs.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+                descriptor.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
 
                 // The descriptor records the tile size, overlap and full image size that the tiles
                 // are cut with.
-                safs.WriteLine("<Image TileSize=\"" + TILESIZE + "\" Overlap=\"" + OVERLAP + "\" Format=\"jpg\" xmlns=\"http://schemas.microsoft.com/deepzoom/2008\">");
-                safs.WriteLine("<Size Width=\"" + bitmap.Width + "\" Height=\"" + bitmap.Height + "\" />");
-                safs.WriteLine("</Image>");
+                descriptor.WriteLine("<Image TileSize=\"" + TILESIZE + "\" Overlap=\"" + OVERLAP + "\" Format=\"jpg\" xmlns=\"http://schemas.microsoft.com/deepzoom/2008\">");
+                descriptor.WriteLine("<Size Width=\"" + bitmap.Width + "\" Height=\"" + bitmap.Height + "\" />");
+                descriptor.WriteLine("</Image>");
 
-                safs.Close();
+                descriptor.Close();
 
                 // find the JPEG codec, as we'll use it for saving
-                ImageCodecInfo[] info = ImageCodecInfo.GetImageEncoders();
-                for (int i = 0; i < info.Length; i++)
+                ImageCodecInfo[] encoders = ImageCodecInfo.GetImageEncoders();
+                for (int i = 0; i < encoders.Length; i++)
                 {
-                    ImageCodecInfo ici = info[i];
-                    if (ici.MimeType == "image/jpeg")
+                    ImageCodecInfo encoder = encoders[i];
+                    if (encoder.MimeType == "image/jpeg")
                     {
-                        jpegCodec = ici;
+                        jpegCodec = encoder;
                         // Stops at the first encoder whose MIME type is image/jpeg.
                         return;
                     }
@@ -225,9 +225,9 @@ namespace TorreNex
             /// </summary>
             /// <param name="image">(Part of) the image to write to a file</param>
             /// <param name="level">Zoom level of the image to write</param>
-            /// <param name="x">X location of the image to write</param>
-            /// <param name="y">Y location of the image to write</param>
-            public void WriteImage(Bitmap image, int level, int x, int y)
+            /// <param name="column">Column of the tile to write</param>
+            /// <param name="row">Row of the tile to write</param>
+            public void WriteImage(Bitmap image, int level, int column, int row)
             {
                 // Depends on ImagePyramid.Save having opened progressDialog before the first tile
                 // is written.
@@ -245,7 +245,7 @@ namespace TorreNex
                 // Lets the progress window repaint and handle input during a long save.
                 System.Windows.Forms.Application.DoEvents();
 
-                image.Save(Path.Combine(levelPath, x.ToString() + "_" + y.ToString() + ".jpg"), jpegCodec, encoderParams);
+                image.Save(Path.Combine(levelPath, column.ToString() + "_" + row.ToString() + ".jpg"), jpegCodec, encoderParams);
             }
         }
     }

@@ -80,7 +80,7 @@ namespace TorreNex
             this.textImageHeight.Size = new Size(0x31, 20);
             this.textImageHeight.TabIndex = 2;
             this.textImageHeight.Text = "100%";
-            this.textImageHeight.TextChanged += new EventHandler(this.textBox2_TextChanged);
+            this.textImageHeight.TextChanged += new EventHandler(this.textImageHeight_TextChanged);
             this.label1.AutoSize = true;
             this.label1.Location = new Point(0x10, 0x1a);
             this.label1.Name = "label1";
@@ -225,7 +225,7 @@ namespace TorreNex
             this.groupBoxViewer.Enabled = true;
         }
 
-        private void textBox2_TextChanged(object sender, EventArgs e)
+        private void textImageHeight_TextChanged(object sender, EventArgs e)
         {
         }
 
@@ -251,7 +251,7 @@ namespace TorreNex
                 }
                 else if (this.radioSilverlight.Checked)
                 {
-                    this.SaveSilverLight(filename, bitmap, imageMapList);
+                    this.SaveSilverlight(filename, bitmap, imageMapList);
                 }
                 else if (this.radioFlash.Checked)
                 {
@@ -259,7 +259,7 @@ namespace TorreNex
                 }
                 else if (this.radioSeadragon.Checked)
                 {
-                    this.SaveDeepZoomSeaDragon(filename, bitmap, imageMapList);
+                    this.SaveDeepZoomSeadragon(filename, bitmap, imageMapList);
                 }
                 else
                 {
@@ -313,7 +313,7 @@ namespace TorreNex
 
         private void SaveMap(StreamWriter sw, string filename, Bitmap bitmap, ImageEngine.ImageMapList imageMapList)
         {
-            string url2;
+            string href;
             sw.WriteLine(string.Concat(new object[] { "<map name=\"map1\" id=\"map1\" Width=\"", bitmap.Width, "\" Height=\"", bitmap.Height, "\">" }));
             string directoryName = Path.GetDirectoryName(filename);
             string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\";
@@ -323,30 +323,29 @@ namespace TorreNex
                 {
                     if (info.UrlOrFileName.StartsWith("http://"))
                     {
-                        url2 = info.UrlOrFileName;
+                        href = info.UrlOrFileName;
                     }
                     else if (File.Exists(Path.Combine(directoryName, info.UrlOrFileName)))
                     {
-                        url2 = Utils.EvaluateRelativePath(directoryName, info.UrlOrFileName);
+                        href = Utils.EvaluateRelativePath(directoryName, info.UrlOrFileName);
                     }
                     else if (File.Exists(path + info.UrlOrFileName))
                     {
-                        url2 = Utils.EvaluateRelativePath(path, info.UrlOrFileName);
+                        href = Utils.EvaluateRelativePath(path, info.UrlOrFileName);
                     }
                     else
                     {
-                        url2 = info.UrlOrFileName;
+                        href = info.UrlOrFileName;
                     }
-                    StreamWriter writer = sw;
                     // Each area is a four-point polygon built from points[0] to points[3] and
                     // rounded to whole pixels, so every entry needs at least four points. Encode
                     // returns null for a null title, which Concat writes as nothing.
                     object[] args = new object[] { 
-                        "<area onclick=\"return show(this)\" href=\"", url2, "\" shape=\"poly\" alt=\"", Encode(info.title), "\" title=\"", Encode(info.title), "\"", string.IsNullOrEmpty(info.title) ? string.Empty : (" site=\"" + Encode(info.site) + "\""), " coords=\"", Convert.ToInt32(info.points[0].X), ",", Convert.ToInt32(info.points[0].Y), 
+                        "<area onclick=\"return show(this)\" href=\"", href, "\" shape=\"poly\" alt=\"", Encode(info.title), "\" title=\"", Encode(info.title), "\"", string.IsNullOrEmpty(info.title) ? string.Empty : (" site=\"" + Encode(info.site) + "\""), " coords=\"", Convert.ToInt32(info.points[0].X), ",", Convert.ToInt32(info.points[0].Y), 
                         ",", Convert.ToInt32(info.points[1].X), ",", Convert.ToInt32(info.points[1].Y), ",", Convert.ToInt32(info.points[2].X), ",", Convert.ToInt32(info.points[2].Y), ",", Convert.ToInt32(info.points[3].X), ",", Convert.ToInt32(info.points[3].Y), 
                         "\" />"
                      };
-                    writer.WriteLine(string.Concat(args));
+                    sw.WriteLine(string.Concat(args));
                 }
             }
             sw.WriteLine("</map>");
@@ -359,7 +358,7 @@ namespace TorreNex
         /// </summary>
         private void SaveJSONMap(StreamWriter sw, string targetPath, Bitmap bitmap, ImageEngine.ImageMapList imageMapList)
         {
-            string url2;
+            string href;
             sw.WriteLine(string.Concat(new object[] { "function getMap(){return {\"width\":", bitmap.Width, ", \"height\":", bitmap.Height, ", \"map\":[" }));
             string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\";
             if ((imageMapList != null) && (imageMapList.Count > 0))
@@ -370,29 +369,28 @@ namespace TorreNex
                     {
                         if (info.UrlOrFileName.StartsWith("http://"))
                         {
-                            url2 = info.UrlOrFileName;
+                            href = info.UrlOrFileName;
                         }
                         else if (File.Exists(Path.Combine(targetPath, info.UrlOrFileName)))
                         {
-                            url2 = Utils.EvaluateRelativePath(targetPath, info.UrlOrFileName);
+                            href = Utils.EvaluateRelativePath(targetPath, info.UrlOrFileName);
                         }
                         else if (File.Exists(path + info.UrlOrFileName))
                         {
-                            url2 = Utils.EvaluateRelativePath(path, info.UrlOrFileName);
+                            href = Utils.EvaluateRelativePath(path, info.UrlOrFileName);
                         }
                         else
                         {
-                            url2 = info.UrlOrFileName;
+                            href = info.UrlOrFileName;
                         }
                         // Backslashes in resolved paths become '/' so the paths work as URLs.
-                        url2 = url2.Replace(@"\", "/");
-                        StreamWriter writer = sw;
+                        href = href.Replace(@"\", "/");
                         object[] args = new object[] { 
-                            "{\"u\":\"", url2, "\", \"title\":\"", Encode(info.title), "\",", string.IsNullOrEmpty(info.site) ? string.Empty : ("\"site\":\"" + Encode(info.site) + "\","), "\"coords\":[", Convert.ToInt32(info.points[0].X), ",", Convert.ToInt32(info.points[0].Y), 
+                            "{\"u\":\"", href, "\", \"title\":\"", Encode(info.title), "\",", string.IsNullOrEmpty(info.site) ? string.Empty : ("\"site\":\"" + Encode(info.site) + "\","), "\"coords\":[", Convert.ToInt32(info.points[0].X), ",", Convert.ToInt32(info.points[0].Y), 
                             ",", Convert.ToInt32(info.points[1].X), ",", Convert.ToInt32(info.points[1].Y), ",", Convert.ToInt32(info.points[2].X), ",", Convert.ToInt32(info.points[2].Y), ",", Convert.ToInt32(info.points[3].X), ",", Convert.ToInt32(info.points[3].Y), 
                             "]},"
                          };
-                        writer.WriteLine(string.Concat(args));
+                        sw.WriteLine(string.Concat(args));
                     }
                 }
             }
@@ -402,15 +400,15 @@ namespace TorreNex
         private void SaveMagnifyingGlass(string filename, Bitmap bitmap, ImageEngine.ImageMapList imageMapList)
         {
             RegistryUtils.Write("LastDirectory", Path.GetDirectoryName(filename));
-            int num;
-            if (!int.TryParse(this.textBoxRadius.Text, out num))
-                num = 100;
+            int radius;
+            if (!int.TryParse(this.textBoxRadius.Text, out radius))
+                radius = 100;
             // The JPEG name comes from replacing ".html", so C:\out\m.html gives C:\out\m.jpg. The
             // page refers to it by file name only, so both files must stay in the same folder.
             string path = filename.Replace(".html", ".jpg");
-            string str = this.textImageWidth.Text;
-            string str3 = this.textImageHeight.Text;
-            string str4 = null;
+            string widthExpr = this.textImageWidth.Text;
+            string heightExpr = this.textImageHeight.Text;
+            string resizeScript = null;
             // If either size contains '%', both become JavaScript expressions over the body size,
             // so both must parse as numbers once the '%' is removed; "80%" becomes
             // document.body.clientWidth*0.8. Without '%', the raw text is written as the
@@ -418,12 +416,12 @@ namespace TorreNex
             if (this.textImageWidth.Text.Contains("%") || this.textImageHeight.Text.Contains("%"))
             {
                 // The factors are written with a point, as script reads them, whatever the culture.
-                str = "document.body.clientWidth*" + (float.Parse(this.textImageWidth.Text.Replace("%", string.Empty)) / 100f).ToString(System.Globalization.CultureInfo.InvariantCulture);
-                str3 = "document.body.clientHeight*" + (float.Parse(this.textImageHeight.Text.Replace("%", string.Empty)) / 100f).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                widthExpr = "document.body.clientWidth*" + (float.Parse(this.textImageWidth.Text.Replace("%", string.Empty)) / 100f).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                heightExpr = "document.body.clientHeight*" + (float.Parse(this.textImageHeight.Text.Replace("%", string.Empty)) / 100f).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 // Recomputes w and h on resize so the zoom mapping follows the rescaled image. It
                 // is only emitted in the percentage case, because fixed sizes don't change with
                 // the window.
-                str4 = "window.onresize=function(){var mgsrc=document.getElementById('mgsrc');if(mgsrc){mgsrc.w=" + str + ";mgsrc.h=" + str3 + ";}}";
+                resizeScript = "window.onresize=function(){var mgsrc=document.getElementById('mgsrc');if(mgsrc){mgsrc.w=" + widthExpr + ";mgsrc.h=" + heightExpr + ";}}";
             }
             // Opened once the sizes have been read, so a bad size leaves no file open.
             StreamWriter sw = File.CreateText(filename);
@@ -431,19 +429,19 @@ namespace TorreNex
             sw.WriteLine("<html>");
             sw.WriteLine("<head>");
             sw.WriteLine("<title>TorreNex - " + Path.GetFileName(path) + "</title>");
-            // The glass box is 4 + 2 * num pixels square, 204 for radius 100. magnSrc uses the
+            // The glass box is 4 + 2 * radius pixels square, 204 for radius 100. magnSrc uses the
             // text-box values as CSS sizes exactly as typed.
-            sw.WriteLine("<style type=\"text/css\">.mgscan{overflow:hidden; float:left;}.mgscani{background-image:url(" + Path.GetFileName(path) + ");overflow:hidden; float:left; background-repeat:repeat; cursor:pointer}.magnSrc{width:" + this.textImageWidth.Text + "; height:" + this.textImageHeight.Text + "}#magnGlass{ width:" + (4 + (num * 2)) + ";height:" + (4 + (num * 2)) + ";position:absolute;z-index:100}.clearLeft{clear:left;}body{margin:0px;background-color:#555;overflow:hidden;</style>");
+            sw.WriteLine("<style type=\"text/css\">.mgscan{overflow:hidden; float:left;}.mgscani{background-image:url(" + Path.GetFileName(path) + ");overflow:hidden; float:left; background-repeat:repeat; cursor:pointer}.magnSrc{width:" + this.textImageWidth.Text + "; height:" + this.textImageHeight.Text + "}#magnGlass{ width:" + (4 + (radius * 2)) + ";height:" + (4 + (radius * 2)) + ";position:absolute;z-index:100}.clearLeft{clear:left;}body{margin:0px;background-color:#555;overflow:hidden;</style>");
             sw.WriteLine("<script language=\"javascript\" type=\"text/javascript\">");
-            sw.WriteLine("var ic=new Image(),cs=false;ic.onmousemove=function(e){zoom(e||event,'mgsrc')};ic.id='mgsrc';ic.onload=function(){if(this.naturalWidth==null){this.naturalWidth=this.width;this.naturalHeight=this.height;};this.w=" + str + ";this.h=" + str3 + ";this.className='magnSrc';var dv=document.getElementById('img');dv.innerHTML='';dv.appendChild(this);};ic.src='" + Path.GetFileName(path) + "';");
+            sw.WriteLine("var ic=new Image(),cs=false;ic.onmousemove=function(e){zoom(e||event,'mgsrc')};ic.id='mgsrc';ic.onload=function(){if(this.naturalWidth==null){this.naturalWidth=this.width;this.naturalHeight=this.height;};this.w=" + widthExpr + ";this.h=" + heightExpr + ";this.className='magnSrc';var dv=document.getElementById('img');dv.innerHTML='';dv.appendChild(this);};ic.src='" + Path.GetFileName(path) + "';");
             sw.WriteLine("function pos(e){var left=0;var top=0;while(e.offsetParent){left+=e.offsetLeft;top+=e.offsetTop;e=e.offsetParent;}left+=e.offsetLeft;top+=e.offsetTop;return{x:left,y:top};}");
             // cs keeps a mousemove from re-entering while a pass is running. The cursor is mapped
             // from displayed to natural pixels through w and h, so a 2000-pixel-wide image shown
             // 1000 wide doubles the offset. A point outside the image hides the glass.
-            sw.WriteLine("function zoom(ev,imgId){if(cs)return;cs=true;var RADIUS=" + num + ";var element=document.getElementById(imgId);var magnGlass = document.getElementById('magnGlass');var sx=ev.clientX+document.body.scrollLeft;var sy=ev.clientY+document.body.scrollTop;magnGlass.style.left=sx-RADIUS;magnGlass.style.top=sy-RADIUS;magnGlass.style.display='';var p=pos(element);var x=Math.floor((sx-p.x)*element.naturalWidth/element.w);var y=Math.floor((sy-p.y) *element.naturalHeight/element.h);var z=null,c=1;if(y<0||y>element.naturalHeight||x<0||x>element.naturalWidth){magnGlass.style.display='none';cs=false;return;}if(x<RADIUS)x=RADIUS;if(x>element.naturalWidth-RADIUS*2)x=element.naturalWidth-RADIUS*2;y=RADIUS-y;do{z=document.getElementById('z'+c);c++;if(z){var p1=z.getAttribute('w')-x;z.style.backgroundPosition=p1+' '+y;y-=z.getAttribute('h')}}while(z);cs=false;}");
-            if (str4 != null)
+            sw.WriteLine("function zoom(ev,imgId){if(cs)return;cs=true;var RADIUS=" + radius + ";var element=document.getElementById(imgId);var magnGlass = document.getElementById('magnGlass');var sx=ev.clientX+document.body.scrollLeft;var sy=ev.clientY+document.body.scrollTop;magnGlass.style.left=sx-RADIUS;magnGlass.style.top=sy-RADIUS;magnGlass.style.display='';var p=pos(element);var x=Math.floor((sx-p.x)*element.naturalWidth/element.w);var y=Math.floor((sy-p.y) *element.naturalHeight/element.h);var z=null,c=1;if(y<0||y>element.naturalHeight||x<0||x>element.naturalWidth){magnGlass.style.display='none';cs=false;return;}if(x<RADIUS)x=RADIUS;if(x>element.naturalWidth-RADIUS*2)x=element.naturalWidth-RADIUS*2;y=RADIUS-y;do{z=document.getElementById('z'+c);c++;if(z){var p1=z.getAttribute('w')-x;z.style.backgroundPosition=p1+' '+y;y-=z.getAttribute('h')}}while(z);cs=false;}");
+            if (resizeScript != null)
             {
-                sw.WriteLine(str4);
+                sw.WriteLine(resizeScript);
             }
             sw.WriteLine("</script>");
             sw.WriteLine("</head>");
@@ -451,45 +449,45 @@ namespace TorreNex
             sw.WriteLine("<div id=\"img\"><center><h1 style=\"color:#DDDDDD\"><br />Loading ...</h1></center></div>");
             sw.WriteLine("<div id=\"holder\"> </div>");
             sw.WriteLine("<div id=\"magnGlass\" style=\"display:none\">");
-            // The spacer width num2 + (num - half-width) plus the strip width 2 * half-width puts
-            // every strip's centre at num + 2, the middle of the 4 + 2 * num wide glass.
-            int num2 = 2;
-            int num3 = 0;
-            // num4 holds the first row of the current run and num5 its height. num6 is the next
+            // The spacer width margin + (radius - half-width) plus the strip width 2 * half-width puts
+            // every strip's centre at radius + 2, the middle of the 4 + 2 * radius wide glass.
+            int margin = 2;
+            int runHalfWidth = 0;
+            // runStart holds the first row of the current run and runHeight its height. stripNumber is the next
             // strip index; strips are numbered from 1 because zoom() looks up 'z1', 'z2', ... and
             // stops at the first missing id.
-            int num4 = -num;
-            int num5 = 0;
-            int num6 = 1;
+            int runStart = -radius;
+            int runHeight = 0;
+            int stripNumber = 1;
             // Builds the round glass from horizontal strips, one per run of rows that share the
-            // same half-width floor(sqrt(num² - i²)). For num = 2 the rows i = -2..2 have
+            // same half-width floor(sqrt(radius² - i²)). For radius = 2 the rows i = -2..2 have
             // half-widths 0, 1, 2, 1, 0, giving strips z1 (w 1), z2 (w 2) and z3 (w 1), each one
             // row high.
-            for (int i = -num; i <= num; i++)
+            for (int i = -radius; i <= radius; i++)
             {
-                num5++;
-                int num8 = (int)Math.Sqrt((double)((num * num) - (i * i)));
-                string str5 = "z" + num6;
-                // A run ends when the half-width changes. At i = num the half-width is always 0,
+                runHeight++;
+                int halfWidth = (int)Math.Sqrt((radius * radius) - (i * i));
+                string stripId = "z" + stripNumber;
+                // A run ends when the half-width changes. At i = radius the half-width is always 0,
                 // so the last non-empty run is written on the final pass and no flush is needed
                 // after the loop.
-                if (num3 != num8)
+                if (runHalfWidth != halfWidth)
                 {
                     // Zero-width runs (the top and bottom rows) produce no markup, so the strip
                     // ids stay contiguous.
-                    if (num3 > 0)
+                    if (runHalfWidth > 0)
                     {
                         // zoom() reads back the w and h attributes: w offsets the background
                         // horizontally and h moves y down to the next strip. The starting vertical
-                        // position -(num + num4) lines the strip up with its row in the glass; for
-                        // num = 2, strip z2 starts at row 0 and gets -2.
-                        sw.WriteLine(string.Concat(new object[] { "<div style=\"width:", num2 + (num - num3), ";height:", num5, "\" class=\"mgscan\"></div><div id=\"", str5, "\" w=\"", num3, "\" h=\"", num5, "\" style=\"width:", num3 * 2, ";height:", num5, ";background-position:", (-num * 2) + num3, " ", -num - num4, ";\" onmousemove=\"zoom(event,'mgsrc')\" class=\"mgscani\"></div><div class=\"clearLeft\"></div>" }));
-                        num6++;
+                        // position -(radius + runStart) lines the strip up with its row in the glass; for
+                        // radius = 2, strip z2 starts at row 0 and gets -2.
+                        sw.WriteLine(string.Concat(new object[] { "<div style=\"width:", margin + (radius - runHalfWidth), ";height:", runHeight, "\" class=\"mgscan\"></div><div id=\"", stripId, "\" w=\"", runHalfWidth, "\" h=\"", runHeight, "\" style=\"width:", runHalfWidth * 2, ";height:", runHeight, ";background-position:", (-radius * 2) + runHalfWidth, " ", -radius - runStart, ";\" onmousemove=\"zoom(event,'mgsrc')\" class=\"mgscani\"></div><div class=\"clearLeft\"></div>" }));
+                        stripNumber++;
                     }
-                    num5 = 0;
-                    num4 = i;
+                    runHeight = 0;
+                    runStart = i;
                 }
-                num3 = num8;
+                runHalfWidth = halfWidth;
             }
             sw.WriteLine("</div>");
             sw.WriteLine("</body>");
@@ -505,7 +503,7 @@ namespace TorreNex
         /// delete is ignored, and CreateDirectory and the overwriting File.Copy still work on the
         /// old folder.
         /// </summary>
-        private void SaveSilverLight(string filename, Bitmap bitmap, ImageEngine.ImageMapList imageMapList)
+        private void SaveSilverlight(string filename, Bitmap bitmap, ImageEngine.ImageMapList imageMapList)
         {
             try
             {
@@ -513,7 +511,7 @@ namespace TorreNex
                 string path = filename.Replace(".html", ".jpg");
                 string directoryName = Path.GetDirectoryName(path);
                 string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(path);
-                string str3 = fileNameWithoutExtension + "_files";
+                string filesFolder = fileNameWithoutExtension + "_files";
                 StreamWriter sw = File.CreateText(filename);
                 sw.WriteLine("<!-- File generated by TorreNex (imagetiles.example) -->");
                 sw.WriteLine("<html>");
@@ -525,8 +523,8 @@ namespace TorreNex
                 sw.WriteLine("</script>");
                 sw.WriteLine("</head>");
                 sw.WriteLine("<body>");
-                sw.WriteLine("<object data=\"" + str3 + "/mmdz.xap\" type=\"application/x-silverlight-2\" width=\"" + this.textImageWidth.Text + "\" height=\"" + this.textImageHeight.Text + "\">");
-                sw.WriteLine("<param name=\"source\" value=\"" + str3 + "/mmdz.xap\"/>");
+                sw.WriteLine("<object data=\"" + filesFolder + "/mmdz.xap\" type=\"application/x-silverlight-2\" width=\"" + this.textImageWidth.Text + "\" height=\"" + this.textImageHeight.Text + "\">");
+                sw.WriteLine("<param name=\"source\" value=\"" + filesFolder + "/mmdz.xap\"/>");
                 sw.WriteLine("<param name=\"onerror\" value=\"onSilverlightError\" />");
                 sw.WriteLine("<param name=\"background\" value=\"white\" />");
                 sw.WriteLine("<param name=\"minRuntimeVersion\" value=\"2.0.31005.0\" />");
@@ -541,19 +539,19 @@ namespace TorreNex
                 sw.WriteLine("</body>");
                 sw.WriteLine("</html>");
                 sw.Close();
-                string str5 = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                if (Directory.Exists(directoryName + @"\" + str3))
+                string programDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                if (Directory.Exists(directoryName + @"\" + filesFolder))
                 {
                     try
                     {
-                        Directory.Delete(directoryName + @"\" + str3, true);
+                        Directory.Delete(directoryName + @"\" + filesFolder, true);
                     }
                     catch (Exception)
                     {
                     }
                 }
-                Directory.CreateDirectory(directoryName + @"\" + str3);
-                File.Copy(str5 + @"\mmdz.xap", directoryName + @"\" + str3 + @"\mmdz.xap", true);
+                Directory.CreateDirectory(directoryName + @"\" + filesFolder);
+                File.Copy(programDir + @"\mmdz.xap", directoryName + @"\" + filesFolder + @"\mmdz.xap", true);
                 ImagePyramid.Save(bitmap, filename);
                 // Objects that survive the first collection only because their finalizers were
                 // pending are reclaimed by the second.
@@ -568,7 +566,7 @@ namespace TorreNex
         }
 
         /// <summary>
-        /// Follows the same folder sequence as SaveSilverLight and copies the viewer and
+        /// Follows the same folder sequence as SaveSilverlight and copies the viewer and
         /// swfobject.js. The page loads both from &lt;name&gt;_files and passes
         /// &lt;name&gt;_files/&lt;name&gt;.xml as the FlashVars source.
         /// </summary>
@@ -579,7 +577,7 @@ namespace TorreNex
                 RegistryUtils.Write("LastDirectory", Path.GetDirectoryName(filename));
                 string directoryName = Path.GetDirectoryName(filename);
                 string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(filename);
-                string str3 = fileNameWithoutExtension + "_files";
+                string filesFolder = fileNameWithoutExtension + "_files";
                 StreamWriter sw = File.CreateText(filename);
                 sw.WriteLine("<!-- File generated by TorreNex (imagetiles.example) -->");
                 sw.WriteLine("<!DOCTYPE html PUBLIC \"-//W3C//DTD XHTML 1.0 Transitional//EN\" \"http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd\">");
@@ -589,38 +587,38 @@ namespace TorreNex
                 sw.WriteLine("html {height: 100%;overflow: hidden;}");
                 sw.WriteLine("body {color: #ccc;font-family: Verdana, Arial, Helvetica, sans-serif;font-weight: bold;height: 100%;margin: 0;padding: 0;background-color: #111;}");
                 sw.WriteLine("</style>");
-                sw.WriteLine("<script type=\"text/javascript\" src=\"" + str3 + "/swfobject.js\"></script>");
+                sw.WriteLine("<script type=\"text/javascript\" src=\"" + filesFolder + "/swfobject.js\"></script>");
                 sw.WriteLine("</head>");
                 sw.WriteLine("<body style=\"margin:0; background-color:Black; overflow:hidden;\">");
                 sw.WriteLine("<div id=\"container\">\tYou need to upgrade your Flash Player. \t<a href=\"http://www.adobe.com/go/getflashplayer/\">Download here.</a><br />");
                 sw.WriteLine("<a href=\"?detectflash=false\">Bypass the detection</a> if you wish.</div>");
                 sw.WriteLine("<script type=\"text/javascript\">");
-                sw.WriteLine("var viewer = new SWFObject(\"" + str3 + "/mmoz.swf\", \"viewer\", \"100%\", \"100%\", \"9\", \"#111111\");");
+                sw.WriteLine("var viewer = new SWFObject(\"" + filesFolder + "/mmoz.swf\", \"viewer\", \"100%\", \"100%\", \"9\", \"#111111\");");
                 sw.WriteLine("viewer.useExpressInstall(\"expressInstall.swf\");");
                 sw.WriteLine("viewer.addParam(\"scale\", \"noScale\");");
                 sw.WriteLine("viewer.addParam(\"allowFullScreen\", \"true\");");
                 sw.WriteLine("viewer.addParam(\"allowNetworking\", \"all\");");
-                sw.WriteLine("viewer.addParam(\"FlashVars\", \"source=" + str3 + "/" + fileNameWithoutExtension + ".xml\");");
+                sw.WriteLine("viewer.addParam(\"FlashVars\", \"source=" + filesFolder + "/" + fileNameWithoutExtension + ".xml\");");
                 sw.WriteLine("viewer.write(\"container\");");
-                this.SaveJSONMap(sw, directoryName + @"\" + str3, bitmap, imageMapList);
+                this.SaveJSONMap(sw, directoryName + @"\" + filesFolder, bitmap, imageMapList);
                 sw.WriteLine("</script>");
                 sw.WriteLine("</body>");
                 sw.WriteLine("</html>");
                 sw.Close();
-                string str5 = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                if (Directory.Exists(directoryName + @"\" + str3))
+                string programDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                if (Directory.Exists(directoryName + @"\" + filesFolder))
                 {
                     try
                     {
-                        Directory.Delete(directoryName + @"\" + str3, true);
+                        Directory.Delete(directoryName + @"\" + filesFolder, true);
                     }
                     catch (Exception)
                     {
                     }
                 }
-                Directory.CreateDirectory(directoryName + @"\" + str3);
-                File.Copy(str5 + @"\mmoz.swf", directoryName + @"\" + str3 + @"\mmoz.swf", true);
-                File.Copy(str5 + @"\swfobject.js", directoryName + @"\" + str3 + @"\swfobject.js", true);
+                Directory.CreateDirectory(directoryName + @"\" + filesFolder);
+                File.Copy(programDir + @"\mmoz.swf", directoryName + @"\" + filesFolder + @"\mmoz.swf", true);
+                File.Copy(programDir + @"\swfobject.js", directoryName + @"\" + filesFolder + @"\swfobject.js", true);
                 ImagePyramid.Save(bitmap, filename);
                 GC.Collect();
                 GC.Collect();
@@ -636,14 +634,14 @@ namespace TorreNex
         /// Needs no local viewer file: the embed script comes from the Seadragon site, so only the
         /// tile folder is recreated.
         /// </summary>
-        private void SaveDeepZoomSeaDragon(string filename, Bitmap bitmap, ImageEngine.ImageMapList imageMapList)
+        private void SaveDeepZoomSeadragon(string filename, Bitmap bitmap, ImageEngine.ImageMapList imageMapList)
         {
             try
             {
                 RegistryUtils.Write("LastDirectory", Path.GetDirectoryName(filename));
                 string directoryName = Path.GetDirectoryName(filename);
                 string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(filename);
-                string str3 = fileNameWithoutExtension + "_files";
+                string filesFolder = fileNameWithoutExtension + "_files";
                 StreamWriter sw = File.CreateText(filename);
                 sw.WriteLine("<!-- File generated by TorreNex (imagetiles.example) -->");
                 sw.WriteLine("<html>");
@@ -655,24 +653,23 @@ namespace TorreNex
                 sw.WriteLine("<script type=\"text/javascript\">");
                 // Passes the viewer size as typed, the XML path (its name as ImagePyramid.Save
                 // writes it; a web server may tell case apart) and the mosaic's pixel size. The
-                // trailing numbers and "jpg" describe the tiles and have to agree with what
-                // ImagePyramid.Save writes: TILESIZE 254, OVERLAP 1.
-                sw.WriteLine(string.Concat(new object[] { "Seadragon.embed(\"", this.textImageWidth.Text, "\", \"", this.textImageHeight.Text, "\", \"", str3, "/", fileNameWithoutExtension, ".xml\", ", bitmap.Width, ",", bitmap.Height, ", 254, 1, \"jpg\");" }));
+                // trailing tile size, overlap and "jpg" describe the tiles ImagePyramid.Save writes.
+                sw.WriteLine(string.Concat(new object[] { "Seadragon.embed(\"", this.textImageWidth.Text, "\", \"", this.textImageHeight.Text, "\", \"", filesFolder, "/", fileNameWithoutExtension, ".xml\", ", bitmap.Width, ",", bitmap.Height, ", ", ImagePyramid.TILESIZE, ", ", ImagePyramid.OVERLAP, ", \"jpg\");" }));
                 sw.WriteLine("</script>");
                 sw.WriteLine("</body>");
                 sw.WriteLine("</html>");
                 sw.Close();
-                if (Directory.Exists(directoryName + @"\" + str3))
+                if (Directory.Exists(directoryName + @"\" + filesFolder))
                 {
                     try
                     {
-                        Directory.Delete(directoryName + @"\" + str3, true);
+                        Directory.Delete(directoryName + @"\" + filesFolder, true);
                     }
                     catch (Exception)
                     {
                     }
                 }
-                Directory.CreateDirectory(directoryName + @"\" + str3);
+                Directory.CreateDirectory(directoryName + @"\" + filesFolder);
                 ImagePyramid.Save(bitmap, filename);
                 GC.Collect();
                 GC.Collect();
