@@ -255,7 +255,7 @@ namespace ImageEngine
 			return c;
 		}
 
-		internal void Accumulate(ColorBBGR c1, ColorBBGR c2)
+		internal void Accumulate(ColorBGR c1, ColorBGR c2)
 		{
 			// Error channels add the absolute difference of squared values, which weights bright
 			// channels more. For example 200 against 100 adds 30000.

@@ -23,7 +23,7 @@ namespace ImageEngine
 	/// <summary>
 	/// Blue, green and red bytes of a pixel, in memory order.
 	/// </summary>
-	internal struct ColorBBGR
+	internal struct ColorBGR
 	{
 		internal byte B, G, R;
 	}
@@ -33,7 +33,7 @@ namespace ImageEngine
 	/// </summary>
 	internal struct ColorBGRA
 	{
-		internal ColorBBGR c;
+		internal ColorBGR c;
 		internal byte A;
 	}
 

@@ -74,7 +74,7 @@ namespace TorreNex {
                 } else {
                     // The item's Name is used as the culture string. For example, a Name of
                     // "de-DE" is stored and later loads Languages\Resource.de-de.xml.
-                    string locale = ((System.Windows.Forms.ToolStripMenuItem)sender).Name;
+                    string locale = item.Name;
                     // The choice is saved before the prompt, so it persists even if the user
                     // answers No. The table already loaded is not reloaded here, so the new texts
                     // appear only after a restart.
