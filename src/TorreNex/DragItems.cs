@@ -60,9 +60,9 @@ namespace TorreNex
 					{
 						url = html.Substring(n + urlTag.Length);
 						url = url.Substring(0, url.IndexOf("\r\n"));
-						int n2 = url.LastIndexOf("/");
-						if (n2 > 0)
-							site = url.Substring(0, n2);
+						int lastSlash = url.LastIndexOf("/");
+						if (lastSlash > 0)
+							site = url.Substring(0, lastSlash);
 					}
 					Regex r = new Regex("<TITLE>.*</TITLE>", RegexOptions.ECMAScript | RegexOptions.Compiled| RegexOptions.IgnoreCase| RegexOptions.Multiline);
 					Match m = r.Match(html);
@@ -82,26 +82,26 @@ namespace TorreNex
 						n = html.IndexOf("src=", StringComparison.OrdinalIgnoreCase);
 						// Cutting html past "src=" moves the scan forward, so the loop does not
 						// find the same tag again.
-						string temp = html = html.Substring(n+4);
-						n = temp.IndexOfAny(new char[]{'\'', '\"'});
+						string src = html = html.Substring(n+4);
+						n = src.IndexOfAny(new char[]{'\'', '\"'});
 						// A quoted value starts with the quote, so the closing quote is searched
 						// after it.
 						if (n==0)
 						{
-							temp = temp.Substring(1);
-							n = temp.IndexOfAny(new char[]{'\'', '\"'});
+							src = src.Substring(1);
+							n = src.IndexOfAny(new char[]{'\'', '\"'});
 						}
-						temp = temp.Substring(0, n);
-						temp = temp.Trim(new char[]{'\"', '\'', ' '}); 
-						if (!temp.StartsWith("http://") && !temp.StartsWith("https://"))
-							temp = site + "/" + temp;
-						temp = temp.Replace("&amp;", "&");
+						src = src.Substring(0, n);
+						src = src.Trim(new char[]{'\"', '\'', ' '}); 
+						if (!src.StartsWith("http://") && !src.StartsWith("https://"))
+							src = site + "/" + src;
+						src = src.Replace("&amp;", "&");
 						// Keeps the last absolute address inside the value, which strips any
 						// wrapper address in front of it; a value with none inside is kept whole.
-						if ((n=temp.LastIndexOf("http://"))>0)
-							temp = temp.Substring(n);
-						if (!urlCollection.Contains(temp))
-							urlCollection.Add(new DragItem(temp, url, title));
+						if ((n=src.LastIndexOf("http://"))>0)
+							src = src.Substring(n);
+						if (!urlCollection.Contains(src))
+							urlCollection.Add(new DragItem(src, url, title));
 					}
 					return urlCollection;
 				}
@@ -113,7 +113,7 @@ namespace TorreNex
 			else if (e.Data.GetDataPresent(DataFormats.FileDrop))
 			{
 				string[] paths = (string[]) e.Data.GetData(DataFormats.FileDrop);
-				bool queryAdded = false; bool addDirs=false;
+				bool subfoldersAsked = false; bool addDirs=false;
 				try
 				{
 					foreach (string path in paths)
@@ -122,9 +122,9 @@ namespace TorreNex
 						{
 							// The subfolder question is asked once per drop and applies to every
 							// folder in it.
-							if (!queryAdded)
+							if (!subfoldersAsked)
 							{
-								queryAdded = true;
+								subfoldersAsked = true;
 								if (DialogResult.Yes == MessageBox.Show(Resource.TraverseSubirectories, Resource.TorreNex, MessageBoxButtons.YesNo, MessageBoxIcon.Question))
 									addDirs = true;
 							}

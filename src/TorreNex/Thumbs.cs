@@ -16,23 +16,23 @@ namespace TorreNex
 		public Size size;
 
 
-		public Thumb(string name, string site, string title, Size size) : this(name, site, title)
+		public Thumb(string address, string site, string title, Size size) : this(address, site, title)
 		{
 			this.size = size;
 		}
 		
-		public Thumb(string name, string site, string title) : this(name, title)
+		public Thumb(string address, string site, string title) : this(address, title)
 		{
 			this.site = site;
 		}
 		
-		private Thumb(string name, string title)
+		private Thumb(string address, string title)
 		{
-			url = name;
+			url = address;
 			this.title = title;
 			// The name is always derived from the URL, and UrlOrFileName falls back to it only
 			// when url is empty.
-			this.name = Utils.UrlToFilename(name);
+			this.name = Utils.UrlToFilename(address);
 		}
 	
 		public string UrlOrFileName

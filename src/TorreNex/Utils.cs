@@ -93,10 +93,10 @@ namespace TorreNex {
 		/// cast truncates toward zero.
 		/// </summary>
 		public static Rectangle BoundingRect(PointF[] points) {
-			float left = 2147483647;
-			float top = 2147483647;
-			float right = -2147483648;
-			float bottom = -2147483648;
+			float left = int.MaxValue;
+			float top = int.MaxValue;
+			float right = int.MinValue;
+			float bottom = int.MinValue;
 			
 			for (int i=0;i<4;i++) {
 				PointF p = points[i];
@@ -117,10 +117,10 @@ namespace TorreNex {
 		/// Same four-point bound as BoundingRect, kept in float precision.
 		/// </summary>
 		public static RectangleF BoundingRectF(PointF[] points) {
-			float left = 2147483647;
-			float top = 2147483647;
-			float right = -2147483648;
-			float bottom = -2147483648;
+			float left = int.MaxValue;
+			float top = int.MaxValue;
+			float right = int.MinValue;
+			float bottom = int.MinValue;
 			
 			for (int i=0;i<4;i++) {
 				PointF p = points[i];
