@@ -458,7 +458,7 @@ namespace TorreNex
             this.menuItemFindDuplicates,
             this.menuItemImage,
             this.menuItemSetAsMaster});
-            this.contextThumbLibrary.Popup += new System.EventHandler(this.contextMenu1_Popup);
+            this.contextThumbLibrary.Popup += new System.EventHandler(this.contextThumbLibrary_Popup);
             // 
             // menuItem1
             // 
@@ -538,9 +538,9 @@ namespace TorreNex
             this.menuItemImage.Index = 4;
             this.menuItemImage.OwnerDraw = true;
             this.menuItemImage.Text = Resource.MenuSaveAsImage;
-            this.menuItemImage.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.menuItem1_DrawItem);
+            this.menuItemImage.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.menuItemImage_DrawItem);
             this.menuItemImage.Click += new System.EventHandler(this.menuItemImage_Click);
-            this.menuItemImage.MeasureItem += new System.Windows.Forms.MeasureItemEventHandler(this.menuItem1_MeasureItem);
+            this.menuItemImage.MeasureItem += new System.Windows.Forms.MeasureItemEventHandler(this.menuItemImage_MeasureItem);
             // 
             // menuItemSetAsMaster
             // 
@@ -1011,7 +1011,7 @@ namespace TorreNex
 		/// Records which item was under the cursor when the menu opened; the draw, measure, remove,
 		/// info and set-as-master handlers all index the list with this value.
 		/// </summary>
-		private void contextMenu1_Popup(object sender, System.EventArgs e)
+		private void contextThumbLibrary_Popup(object sender, System.EventArgs e)
 		{
 			ContextMenu m = sender as ContextMenu;
 			ListBox source = m.SourceControl as ListBox;
@@ -1075,10 +1075,10 @@ namespace TorreNex
 
 		}
 		/// <summary>
-		/// Draws the thumbnail that menuItem1_MeasureItem loaded into thumb.temp, 120 pixels wide
+		/// Draws the thumbnail that menuItemImage_MeasureItem loaded into thumb.temp, 120 pixels wide
 		/// at the measured height.
 		/// </summary>
-		private void menuItem1_DrawItem(object sender, System.Windows.Forms.DrawItemEventArgs e)
+		private void menuItemImage_DrawItem(object sender, System.Windows.Forms.DrawItemEventArgs e)
 		{
 			int w, h;
 			MenuItem menuItem = (MenuItem)sender;
@@ -1122,7 +1122,7 @@ namespace TorreNex
 		/// <summary>
 		/// Sizes the item at 120 pixels wide with the image aspect kept: 800x600 gives 120x90.
 		/// </summary>
-		private void menuItem1_MeasureItem(object sender, System.Windows.Forms.MeasureItemEventArgs e)
+		private void menuItemImage_MeasureItem(object sender, System.Windows.Forms.MeasureItemEventArgs e)
 		{
 			MenuItem menuItem = (MenuItem)sender;
 			ContextMenu ctxm = menuItem.Parent as ContextMenu;
