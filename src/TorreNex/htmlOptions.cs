@@ -449,13 +449,13 @@ namespace TorreNex
             sw.WriteLine("<div id=\"img\"><center><h1 style=\"color:#DDDDDD\"><br />Loading ...</h1></center></div>");
             sw.WriteLine("<div id=\"holder\"> </div>");
             sw.WriteLine("<div id=\"magnGlass\" style=\"display:none\">");
-            // The spacer width margin + (radius - half-width) plus the strip width 2 * half-width puts
-            // every strip's centre at radius + 2, the middle of the 4 + 2 * radius wide glass.
+            // The spacer width margin + (radius - half-width) plus the strip width 2 * half-width
+            // puts every strip's centre at radius + 2, the middle of the 4 + 2 * radius wide glass.
             int margin = 2;
             int runHalfWidth = 0;
-            // runStart holds the first row of the current run and runHeight its height. stripNumber is the next
-            // strip index; strips are numbered from 1 because zoom() looks up 'z1', 'z2', ... and
-            // stops at the first missing id.
+            // runStart holds the first row of the current run and runHeight its height.
+            // stripNumber is the next strip index; strips are numbered from 1 because zoom() looks
+            // up 'z1', 'z2', ... and stops at the first missing id.
             int runStart = -radius;
             int runHeight = 0;
             int stripNumber = 1;
@@ -479,8 +479,8 @@ namespace TorreNex
                     {
                         // zoom() reads back the w and h attributes: w offsets the background
                         // horizontally and h moves y down to the next strip. The starting vertical
-                        // position -(radius + runStart) lines the strip up with its row in the glass; for
-                        // radius = 2, strip z2 starts at row 0 and gets -2.
+                        // position -(radius + runStart) lines the strip up with its row in the
+                        // glass; for radius = 2, strip z2 starts at row 0 and gets -2.
                         sw.WriteLine(string.Concat(new object[] { "<div style=\"width:", margin + (radius - runHalfWidth), ";height:", runHeight, "\" class=\"mgscan\"></div><div id=\"", stripId, "\" w=\"", runHalfWidth, "\" h=\"", runHeight, "\" style=\"width:", runHalfWidth * 2, ";height:", runHeight, ";background-position:", (-radius * 2) + runHalfWidth, " ", -radius - runStart, ";\" onmousemove=\"zoom(event,'mgsrc')\" class=\"mgscani\"></div><div class=\"clearLeft\"></div>" }));
                         stripNumber++;
                     }
